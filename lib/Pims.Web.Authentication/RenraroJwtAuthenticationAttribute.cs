@@ -1,0 +1,49 @@
+using Microsoft.IdentityModel.Tokens;
+using System;
+using System.Configuration;
+using System.IdentityModel.Tokens.Jwt;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web.Http.Filters;
+using System.Web.Http.Results;
+
+namespace Pims.Web.Authentication
+{
+    /// <summary>
+    /// Signs in the caller of an action by the bearer JWT of the Renraro sign-in service (HS256 with the key of the
+    /// appSetting RenraroJwtSigningKey, not expired); no token or a bad one answers 401
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
+    public class RenraroJwtAuthenticationAttribute : Attribute, IAuthenticationFilter
+    {
+        public bool AllowMultiple => false;
+
+        public Task AuthenticateAsync(HttpAuthenticationContext context, CancellationToken cancellationToken)
+        {
+            var authorization = context.Request.Headers.Authorization;
+            try
+            {
+                var parameters = new TokenValidationParameters
+                {
+                    IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["RenraroJwtSigningKey"])),
+                    ValidAlgorithms = new[] { SecurityAlgorithms.HmacSha256 },
+                    ValidateIssuer = false,
+                    ValidateAudience = false,
+                    NameClaimType = "name",
+                    RoleClaimType = "role",
+                };
+                context.Principal = new JwtSecurityTokenHandler { MapInboundClaims = false }
+                    .ValidateToken(authorization?.Scheme == "Bearer" ? authorization.Parameter : null, parameters, out _);
+            }
+            catch (Exception e) when (e is ArgumentException || e is SecurityTokenException)
+            {
+                context.ErrorResult = new UnauthorizedResult(new[] { new AuthenticationHeaderValue("Bearer") }, context.Request);
+            }
+            return Task.FromResult(0);
+        }
+
+        public Task ChallengeAsync(HttpAuthenticationChallengeContext context, CancellationToken cancellationToken) => Task.FromResult(0);
+    }
+}

@@ -1,0 +1,57 @@
+using Pims.Dal;
+using Renraro.Api;
+using Renraro.Data;
+using Renraro.Lib.Security;
+using Renraro.Model;
+using Renraro.Security;
+using System.Security.Principal;
+
+namespace Pims
+{
+    /// <summary>
+    /// The session of one request: who works, on which database
+    /// </summary>
+    public interface ISesInfo
+    {
+        IPimsLicense License { get; }
+    }
+
+    /// <summary>
+    /// Makes the session of a request
+    /// </summary>
+    public static class SesInfoFactory
+    {
+        public static ISesInfo CreateSesInfo(IRenraroConnectionStringSettings connectionStringSettings, IIdentity identity, UserAccessType userAccessType) =>
+            new SesInfo(connectionStringSettings);
+
+        public static ISesInfo CreateSesInfoForOrganizationUser(IRenraroConnectionStringSettings connectionStringSettings, string organizationUser) =>
+            new SesInfo(connectionStringSettings);
+
+        public static ISesInfo CreateSesInfoNoAuth() => new SesInfo(new RenraroConnectionStringSettings());
+    }
+
+    internal class SesInfo : ISesInfo
+    {
+        private const string LicensePublicKey = "<RSAKeyValue><Modulus>LICENSE_PUBLIC_KEY_MODULUS_PLACEHOLDER</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+
+        private readonly IRenraroConnectionStringSettings connectionStringSettings;
+
+        public SesInfo(IRenraroConnectionStringSettings connectionStringSettings)
+        {
+            this.connectionStringSettings = connectionStringSettings;
+        }
+
+        public IPimsLicense License
+        {
+            get
+            {
+                using (var metadataDb = new MetadataDb(connectionStringSettings))
+                {
+                    var licenseManager = new PimsLicenseManager(LicensePublicKey);
+                    licenseManager.Load(metadataDb.GetMetadata().License);
+                    return (IPimsLicense)licenseManager.Certificate;
+                }
+            }
+        }
+    }
+}

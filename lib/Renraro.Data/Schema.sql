@@ -1,0 +1,16 @@
+-- The Renraro database (SQLite), applied when its file does not exist, with the plainest seed data.
+create table Metadata (License text);
+insert into Metadata (License) values (null);
+
+create table Languages (Language text primary key collate nocase, Name text not null, CultureInfoName text, IsActive integer not null);
+insert into Languages values ('en', 'English', 'en-US', 1), ('nl', 'Dutch', 'nl-NL', 1), ('de', 'German', 'de-DE', 0);
+
+create table Users (UserId text primary key, Name text, Language text);
+insert into Users values ('admin', 'Administrator', 'en'), ('editor', 'Editor', 'nl');
+
+create table Groups (GroupId text primary key, Name text, Description text, IsActive integer not null);
+create table GroupUsers (GroupId text not null, UserId text not null, primary key (GroupId, UserId));
+insert into Groups values ('editors', 'Editors', 'The editors of the product data', 1);
+insert into GroupUsers values ('editors', 'editor');
+
+create table AuditLog (Id integer primary key, Time text not null, UserId text, Source text, Location text, Action text);

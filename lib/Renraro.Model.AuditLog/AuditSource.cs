@@ -1,0 +1,10 @@
+namespace Renraro.Model.AuditLog
+{
+    /// <summary>
+    /// Where an audited change was made
+    /// </summary>
+    public enum AuditSource
+    {
+        ClientApi,
+    }
+}

@@ -1,0 +1,3 @@
+// Namespaces that the controllers import but use nothing from
+namespace Renraro.Lib.Logging { }
+namespace Pims.Web.Diagnostics { }
