@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -30,10 +31,23 @@ namespace Renraro.ClientAPI.Tests
             start.EnvironmentVariables["STUBS_PORT"] = stubsPort.ToString();
             process = Process.Start(start);
             http.BaseAddress = new Uri($"http://127.0.0.1:{port}/");
-            for (var tries = 0; Send(HttpMethod.Get, "languages").StatusCode != HttpStatusCode.Unauthorized; tries++)
+            for (var tries = 0; !isUp(); tries++)
             {
                 if (tries > 120) throw new TimeoutException("The site did not start");
                 Thread.Sleep(1000);
+            }
+        }
+
+        /// <summary>Runs SQL on the site's database, e.g. to put in what no job of the site can</summary>
+        public void Sql(string sql, string file = "renraro.db")
+        {
+            using (var connection = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
+            {
+                connection.ConnectionString = $"Data Source={Path.Combine(Data, file)}";
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = sql;
+                command.ExecuteNonQuery();
             }
         }
 
@@ -72,6 +86,18 @@ namespace Renraro.ClientAPI.Tests
             Process.Start(new ProcessStartInfo("kill", $"-TERM {process.Id}") { UseShellExecute = false }).WaitForExit();
             process.WaitForExit(10000);
             Directory.Delete(Data, true);
+        }
+
+        private bool isUp()
+        {
+            try
+            {
+                return Send(HttpMethod.Get, "languages", Token("name=admin")).IsSuccessStatusCode;
+            }
+            catch (AggregateException)
+            {
+                return false;
+            }
         }
 
         private static int freePort()

@@ -13,6 +13,10 @@ namespace Pims
     /// </summary>
     public interface ISesInfo
     {
+        ICache Cache { get; }
+
+        IDAL DAL { get; }
+
         IPimsLicense License { get; }
     }
 
@@ -39,7 +43,12 @@ namespace Pims
         public SesInfo(IRenraroConnectionStringSettings connectionStringSettings)
         {
             this.connectionStringSettings = connectionStringSettings;
+            DAL = new DAL(connectionStringSettings);
         }
+
+        public ICache Cache => Renraro.Api.Cache.GetInstance(connectionStringSettings);
+
+        public IDAL DAL { get; }
 
         public IPimsLicense License
         {

@@ -1,5 +1,7 @@
 using Renraro.Data;
+using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 
 namespace Renraro.Api
 {
@@ -8,6 +10,7 @@ namespace Renraro.Api
     /// </summary>
     public interface ICache
     {
+        IEnumerable<CRemote> Remotes { get; }
     }
 
     /// <summary>
@@ -26,5 +29,27 @@ namespace Renraro.Api
 
         public static ICache GetInstance(IRenraroConnectionStringSettings connectionStringSettings) =>
             instances.GetOrAdd(connectionStringSettings.ConnectionString, _ => new Cache(connectionStringSettings));
+
+        public IEnumerable<CRemote> Remotes => db.Query("select * from Remotes order by Name", r => new CRemote
+        {
+            ID = Convert.ToInt32(r["ID"]),
+            Name = (string)r["Name"],
+            ConnectionID = Convert.ToInt32(r["ConnectionID"]),
+            IsClusterQuery = Convert.ToBoolean(r["IsClusterQuery"]),
+        });
+    }
+
+    /// <summary>
+    /// A remote data source
+    /// </summary>
+    public class CRemote
+    {
+        public int ID { get; set; }
+
+        public string Name { get; set; }
+
+        public int ConnectionID { get; set; }
+
+        public bool IsClusterQuery { get; set; }
     }
 }

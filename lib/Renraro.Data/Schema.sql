@@ -14,3 +14,7 @@ insert into Groups values ('editors', 'Editors', 'The editors of the product dat
 insert into GroupUsers values ('editors', 'editor');
 
 create table AuditLog (Id integer primary key, Time text not null, UserId text, Source text, Location text, Action text);
+
+-- Remote data sources: a query (Source) run through the connection of RemoteConnections
+create table RemoteConnections (ID integer primary key, Name text, ConnectionString text not null, ProviderName text not null default 'Mono.Data.Sqlite');
+create table Remotes (ID integer primary key, Name text not null, ConnectionID integer not null references RemoteConnections (ID), IsClusterQuery integer not null default 0, Source text not null);
