@@ -1,3 +1,5 @@
 // Namespaces that the controllers import but use nothing from
 namespace Renraro.Lib.Logging { }
 namespace Pims.Web.Diagnostics { }
+namespace Pims.Util.Extensions { }
+namespace Renraro.Logic.StandardItems { }

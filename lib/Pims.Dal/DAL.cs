@@ -7,7 +7,13 @@ namespace Pims.Dal
     /// </summary>
     public interface IDAL
     {
+        NotificationCommentsDb NotificationCommentsDb { get; }
+
+        NotificationMentionsDb NotificationMentionsDb { get; }
+
         RemoteDataDb RemoteData { get; }
+
+        UsersDB Users { get; }
     }
 
     internal class DAL : IDAL
@@ -19,6 +25,12 @@ namespace Pims.Dal
             this.connectionStringSettings = connectionStringSettings;
         }
 
+        public NotificationCommentsDb NotificationCommentsDb => new NotificationCommentsDb(connectionStringSettings);
+
+        public NotificationMentionsDb NotificationMentionsDb => new NotificationMentionsDb(connectionStringSettings);
+
         public RemoteDataDb RemoteData => new RemoteDataDb(connectionStringSettings);
+
+        public UsersDB Users => new UsersDB(connectionStringSettings);
     }
 }

@@ -17,6 +17,13 @@ namespace Pims.Dal
         {
         }
 
+        public List<User> GetAllUsers() => Query($"select {UserColumns} from Users order by UserId", ReadUser);
+
+        /// <summary>
+        /// The user, or null when there is no such user
+        /// </summary>
+        public User GetUser(string userId) => Query($"select {UserColumns} from Users where UserId = @p0", ReadUser, userId).FirstOrDefault();
+
         public List<User> GetUsersWithLanguage(string language) =>
             Query($"select {UserColumns} from Users where Language = @p0 order by UserId", ReadUser, language);
 

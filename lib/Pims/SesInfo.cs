@@ -15,6 +15,8 @@ namespace Pims
     {
         ICache Cache { get; }
 
+        CommonUserInfo CommonUserInfo { get; }
+
         IDAL DAL { get; }
 
         IPimsLicense License { get; }
@@ -26,12 +28,12 @@ namespace Pims
     public static class SesInfoFactory
     {
         public static ISesInfo CreateSesInfo(IRenraroConnectionStringSettings connectionStringSettings, IIdentity identity, UserAccessType userAccessType) =>
-            new SesInfo(connectionStringSettings);
+            new SesInfo(connectionStringSettings, new CommonUserInfo(identity?.Name));
 
         public static ISesInfo CreateSesInfoForOrganizationUser(IRenraroConnectionStringSettings connectionStringSettings, string organizationUser) =>
-            new SesInfo(connectionStringSettings);
+            new SesInfo(connectionStringSettings, new CommonUserInfo(organizationUser));
 
-        public static ISesInfo CreateSesInfoNoAuth() => new SesInfo(new RenraroConnectionStringSettings());
+        public static ISesInfo CreateSesInfoNoAuth() => new SesInfo(new RenraroConnectionStringSettings(), new CommonUserInfo(null));
     }
 
     internal class SesInfo : ISesInfo
@@ -40,13 +42,16 @@ namespace Pims
 
         private readonly IRenraroConnectionStringSettings connectionStringSettings;
 
-        public SesInfo(IRenraroConnectionStringSettings connectionStringSettings)
+        public SesInfo(IRenraroConnectionStringSettings connectionStringSettings, CommonUserInfo commonUserInfo)
         {
             this.connectionStringSettings = connectionStringSettings;
+            CommonUserInfo = commonUserInfo;
             DAL = new DAL(connectionStringSettings);
         }
 
         public ICache Cache => Renraro.Api.Cache.GetInstance(connectionStringSettings);
+
+        public CommonUserInfo CommonUserInfo { get; }
 
         public IDAL DAL { get; }
 

@@ -2,6 +2,8 @@ using Renraro.Data;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
+using Renraro.Model;
 
 namespace Renraro.Api
 {
@@ -10,6 +12,8 @@ namespace Renraro.Api
     /// </summary>
     public interface ICache
     {
+        COrganizations Organizations { get; }
+
         IEnumerable<CRemote> Remotes { get; }
     }
 
@@ -29,6 +33,8 @@ namespace Renraro.Api
 
         public static ICache GetInstance(IRenraroConnectionStringSettings connectionStringSettings) =>
             instances.GetOrAdd(connectionStringSettings.ConnectionString, _ => new Cache(connectionStringSettings));
+
+        public COrganizations Organizations => new COrganizations(db);
 
         public IEnumerable<CRemote> Remotes => db.Query("select * from Remotes order by Name", r => new CRemote
         {
@@ -51,5 +57,24 @@ namespace Renraro.Api
         public int ConnectionID { get; set; }
 
         public bool IsClusterQuery { get; set; }
+    }
+
+    /// <summary>
+    /// The organizations
+    /// </summary>
+    public class COrganizations
+    {
+        private readonly Db db;
+
+        internal COrganizations(Db db)
+        {
+            this.db = db;
+        }
+
+        /// <summary>
+        /// The organization, or null when there is no such organization
+        /// </summary>
+        public IOrganization Get(int organizationId) =>
+            db.Query("select ID, Name from Organizations where ID = @p0", r => new Organization { ID = Convert.ToInt32(r["ID"]), Name = (string)r["Name"] }, organizationId).FirstOrDefault();
     }
 }

@@ -18,3 +18,9 @@ create table AuditLog (Id integer primary key, Time text not null, UserId text, 
 -- Remote data sources: a query (Source) run through the connection of RemoteConnections
 create table RemoteConnections (ID integer primary key, Name text, ConnectionString text not null, ProviderName text not null default 'Mono.Data.Sqlite');
 create table Remotes (ID integer primary key, Name text not null, ConnectionID integer not null references RemoteConnections (ID), IsClusterQuery integer not null default 0, Source text not null);
+
+create table Organizations (ID integer primary key, Name text not null);
+
+-- Comments on items and the users and organizations they mention
+create table NotificationComments (Id integer primary key, ItemId integer not null, FeatureId integer not null, DataLanguage text, Text text, UserId text, OrganizationId integer, Created datetime not null, Modified datetime);
+create table NotificationMentions (Id integer primary key, CommentId integer not null, UserId text, OrganizationId integer, IsRead integer not null, Created datetime not null);
