@@ -3,3 +3,4 @@ namespace Renraro.Lib.Logging { }
 namespace Pims.Web.Diagnostics { }
 namespace Pims.Util.Extensions { }
 namespace Renraro.Logic.StandardItems { }
+namespace Renraro.ClientAPI.Utilities.Web.Services { }

@@ -7,6 +7,8 @@ namespace Pims.Dal
     /// </summary>
     public interface IDAL
     {
+        ConfigsDb Configs { get; }
+
         NotificationCommentsDb NotificationCommentsDb { get; }
 
         NotificationMentionsDb NotificationMentionsDb { get; }
@@ -24,6 +26,8 @@ namespace Pims.Dal
         {
             this.connectionStringSettings = connectionStringSettings;
         }
+
+        public ConfigsDb Configs => new ConfigsDb(connectionStringSettings);
 
         public NotificationCommentsDb NotificationCommentsDb => new NotificationCommentsDb(connectionStringSettings);
 

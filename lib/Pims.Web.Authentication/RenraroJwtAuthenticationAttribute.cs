@@ -18,6 +18,14 @@ namespace Pims.Web.Authentication
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
     public class RenraroJwtAuthenticationAttribute : Attribute, IAuthenticationFilter
     {
+        /// <param name="apiAccess">the kind of client the action serves; each kind signs in with the same bearer JWT here</param>
+        public RenraroJwtAuthenticationAttribute(RenraroJwtType apiAccess = RenraroJwtType.User)
+        {
+            ApiAccess = apiAccess;
+        }
+
+        public RenraroJwtType ApiAccess { get; }
+
         public bool AllowMultiple => false;
 
         public Task AuthenticateAsync(HttpAuthenticationContext context, CancellationToken cancellationToken)
@@ -45,5 +53,17 @@ namespace Pims.Web.Authentication
         }
 
         public Task ChallengeAsync(HttpAuthenticationChallengeContext context, CancellationToken cancellationToken) => Task.FromResult(0);
+    }
+
+    public enum RenraroJwtType
+    {
+        User,
+        RenraroUser,
+        WebClient,
+        Portal,
+        BusinessPortal,
+        SupplierPortalPreview,
+        ExchangeServiceAccount,
+        HttpHeaderCookieTicket,
     }
 }

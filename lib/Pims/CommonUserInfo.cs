@@ -5,11 +5,27 @@ namespace Pims
     /// </summary>
     public class CommonUserInfo
     {
-        public CommonUserInfo(string userId)
+        public CommonUserInfo(string userId, UserInfo userInfo)
         {
             UserId = userId;
+            UserInfo = userInfo;
         }
 
         public string UserId { get; }
+
+        public UserInfo UserInfo { get; }
+    }
+
+    /// <summary>
+    /// What the session's user may do
+    /// </summary>
+    public class UserInfo
+    {
+        public UserInfo(bool isAdmin)
+        {
+            IsAdmin = isAdmin;
+        }
+
+        public bool IsAdmin { get; }
     }
 }

@@ -4,6 +4,7 @@ using Renraro.Data;
 using Renraro.Lib.Security;
 using Renraro.Model;
 using Renraro.Security;
+using System.Security.Claims;
 using System.Security.Principal;
 
 namespace Pims
@@ -28,12 +29,13 @@ namespace Pims
     public static class SesInfoFactory
     {
         public static ISesInfo CreateSesInfo(IRenraroConnectionStringSettings connectionStringSettings, IIdentity identity, UserAccessType userAccessType) =>
-            new SesInfo(connectionStringSettings, new CommonUserInfo(identity?.Name));
+            new SesInfo(connectionStringSettings, new CommonUserInfo(identity?.Name,
+                new UserInfo((identity as ClaimsIdentity)?.HasClaim(((ClaimsIdentity)identity).RoleClaimType, "Admin") == true)));
 
         public static ISesInfo CreateSesInfoForOrganizationUser(IRenraroConnectionStringSettings connectionStringSettings, string organizationUser) =>
-            new SesInfo(connectionStringSettings, new CommonUserInfo(organizationUser));
+            new SesInfo(connectionStringSettings, new CommonUserInfo(organizationUser, new UserInfo(false)));
 
-        public static ISesInfo CreateSesInfoNoAuth() => new SesInfo(new RenraroConnectionStringSettings(), new CommonUserInfo(null));
+        public static ISesInfo CreateSesInfoNoAuth() => new SesInfo(new RenraroConnectionStringSettings(), new CommonUserInfo(null, new UserInfo(false)));
     }
 
     internal class SesInfo : ISesInfo

@@ -12,6 +12,12 @@ namespace Renraro.Api
     /// </summary>
     public interface ICache
     {
+        CConfigs Configs { get; }
+
+        CFeatures Features { get; }
+
+        void MakeSureIsUpToDate(UpdateFlags flags);
+
         COrganizations Organizations { get; }
 
         IEnumerable<CRemote> Remotes { get; }
@@ -26,6 +32,10 @@ namespace Renraro.Api
 
         private readonly Db db;
 
+        private CFeatures features;
+
+        private CConfigs configs;
+
         private Cache(IRenraroConnectionStringSettings connectionStringSettings)
         {
             db = new Db(connectionStringSettings);
@@ -33,6 +43,31 @@ namespace Renraro.Api
 
         public static ICache GetInstance(IRenraroConnectionStringSettings connectionStringSettings) =>
             instances.GetOrAdd(connectionStringSettings.ConnectionString, _ => new Cache(connectionStringSettings));
+
+        /// <summary>
+        /// The features, loaded once until the assembly (the PIM's data model) is marked as changed
+        /// </summary>
+        public CFeatures Features => features ?? (features = new CFeatures(db));
+
+        /// <summary>
+        /// The configuration trees, loaded once until they are marked as changed
+        /// </summary>
+        public CConfigs Configs => configs ?? (configs = new CConfigs(db));
+
+        /// <summary>
+        /// Marks the given parts as changed: they are loaded anew when next read
+        /// </summary>
+        public void MakeSureIsUpToDate(UpdateFlags flags)
+        {
+            if ((flags & (UpdateFlags.Configs | UpdateFlags.Assembly)) != 0)
+            {
+                configs = null;
+            }
+            if (flags.HasFlag(UpdateFlags.Assembly))
+            {
+                features = null;
+            }
+        }
 
         public COrganizations Organizations => new COrganizations(db);
 
@@ -43,6 +78,13 @@ namespace Renraro.Api
             ConnectionID = Convert.ToInt32(r["ConnectionID"]),
             IsClusterQuery = Convert.ToBoolean(r["IsClusterQuery"]),
         });
+    }
+
+    [Flags]
+    public enum UpdateFlags
+    {
+        Configs = 1,
+        Assembly = 2,
     }
 
     /// <summary>
@@ -65,6 +107,10 @@ namespace Renraro.Api
     public class COrganizations
     {
         private readonly Db db;
+
+        private CFeatures features;
+
+        private CConfigs configs;
 
         internal COrganizations(Db db)
         {

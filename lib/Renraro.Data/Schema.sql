@@ -24,3 +24,18 @@ create table Organizations (ID integer primary key, Name text not null);
 -- Comments on items and the users and organizations they mention
 create table NotificationComments (Id integer primary key, ItemId integer not null, FeatureId integer not null, DataLanguage text, Text text, UserId text, OrganizationId integer, Created datetime not null, Modified datetime);
 create table NotificationMentions (Id integer primary key, CommentId integer not null, UserId text, OrganizationId integer, IsRead integer not null, Created datetime not null);
+
+-- Features: base features (BaseFeatureID null) and the features of their items
+create table Features (ID integer primary key, Name text not null unique collate nocase, BaseFeatureID integer, DataType text not null, CanOrderItems integer not null default 0);
+insert into Features values (1, 'Product', null, 'String', 0), (2, 'SKU', 1, 'String', 0), (3, 'Description', 1, 'Text', 0), (4, 'Price', 1, 'Number', 0),
+    (5, 'Image', 1, 'Image', 0), (6, 'Brand', null, 'String', 1), (7, 'View', null, 'String', 1);
+
+-- Items of a base feature, and their values per feature and language ('' when not localized)
+create table Items (ID integer primary key, BaseFeatureID integer not null, ParentID integer not null default 0, OrderNr integer not null default 0);
+create table ItemValues (ItemID integer not null, FeatureID integer not null, Language text not null default '', String text, Text text, primary key (ItemID, FeatureID, Language));
+insert into Items values (1, 1, 0, 1), (2, 1, 0, 2), (3, 6, 0, 1);
+insert into ItemValues values (1, 1, '', 'Chair', null), (1, 2, '', 'CH-1', null), (1, 4, '', '49.95', null), (2, 1, '', 'Table', null), (2, 2, '', 'TA-1', null), (3, 6, '', 'Renraro', null);
+
+-- Configuration trees of the features, the item dependencies among their nodes, and default values per language
+create table Configs (ID integer primary key, FeatureID integer not null, ParentID integer, RefID integer not null, OrderNr integer not null, NodeType text not null, ConfigChoice text);
+create table ConfigSpecs (ConfigID integer not null, Language text not null, Value text, primary key (ConfigID, Language));

@@ -36,7 +36,7 @@ namespace Renraro.Localization
             [(int)ID.CONTROLLERS1_VALUE_MAY_NOT_BE_NULL_OR_EMPTY] = "The value of '{0}' may not be null or empty.",
             [(int)ID.CUSTOMIZEDVIEWS_NAMEDQUERYCANNOTSAVE] = "The view '{0}' cannot be saved.",
             [(int)ID.CUSTOMIZEDVIEW_EMPTYVALUESINGLE] = "The view with item id {0} has no value.",
-            [(int)ID.GenerationRuleValidationIsMandatoryExceptionMessage] = "A generation rule needs validation.",
+            [(int)ID.GenerationRuleValidationIsMandatoryExceptionMessage] = "A value for {0} is mandatory.",
             [(int)ID.L_CANNOT_DELETE_FILE] = "The file cannot be deleted.",
             [(int)ID.L_CANNOT_PROCESS_FILE] = "The file cannot be processed.",
             [(int)ID.L_IMPORT_EXCEL_FILE_NOT_FOUND] = "The Excel file to import was not found.",
