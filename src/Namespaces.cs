@@ -4,3 +4,5 @@ namespace Pims.Web.Diagnostics { }
 namespace Pims.Util.Extensions { }
 namespace Renraro.Logic.StandardItems { }
 namespace Renraro.ClientAPI.Utilities.Web.Services { }
+namespace Pims.Sql { }
+namespace Pims.Dal.Interfaces { }

@@ -15,6 +15,8 @@ namespace Pims.Dal
 
         RemoteDataDb RemoteData { get; }
 
+        TableDb Table { get; }
+
         UsersDB Users { get; }
     }
 
@@ -34,6 +36,8 @@ namespace Pims.Dal
         public NotificationMentionsDb NotificationMentionsDb => new NotificationMentionsDb(connectionStringSettings);
 
         public RemoteDataDb RemoteData => new RemoteDataDb(connectionStringSettings);
+
+        public TableDb Table => new TableDb(connectionStringSettings);
 
         public UsersDB Users => new UsersDB(connectionStringSettings);
     }

@@ -13,6 +13,8 @@ namespace Pims
 
         public string UserId { get; }
 
+        public string DataLanguage { get; set; }
+
         public UserInfo UserInfo { get; }
     }
 

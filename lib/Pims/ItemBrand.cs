@@ -1,0 +1,7 @@
+namespace Pims
+{
+    public enum ItemBrand
+    {
+        GENERIC,
+    }
+}

@@ -1,0 +1,10 @@
+namespace Renraro.Model.SupplierPortal
+{
+    /// <summary>
+    /// Where an item stands between the PIM and the supplier portal
+    /// </summary>
+    public enum SupplierItemStatus
+    {
+        INTERNAL,
+    }
+}
