@@ -6,3 +6,4 @@ namespace Renraro.Logic.StandardItems { }
 namespace Renraro.ClientAPI.Utilities.Web.Services { }
 namespace Pims.Sql { }
 namespace Pims.Dal.Interfaces { }
+namespace Renraro.Model.SesInfoBuilder { }

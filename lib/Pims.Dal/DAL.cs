@@ -9,11 +9,21 @@ namespace Pims.Dal
     {
         ConfigsDb Configs { get; }
 
+        JobOperations JobOperations { get; }
+
+        Jobs Jobs { get; }
+
         NotificationCommentsDb NotificationCommentsDb { get; }
 
         NotificationMentionsDb NotificationMentionsDb { get; }
 
+        OrganizationsDb Organizations { get; }
+
+        OrganizationUsersDb OrganizationUsers { get; }
+
         RemoteDataDb RemoteData { get; }
+
+        SupplierPortalDb SupplierPortal { get; }
 
         TableDb Table { get; }
 
@@ -31,11 +41,21 @@ namespace Pims.Dal
 
         public ConfigsDb Configs => new ConfigsDb(connectionStringSettings);
 
+        public JobOperations JobOperations => new JobOperations(connectionStringSettings);
+
+        public Jobs Jobs => new Jobs(connectionStringSettings);
+
         public NotificationCommentsDb NotificationCommentsDb => new NotificationCommentsDb(connectionStringSettings);
 
         public NotificationMentionsDb NotificationMentionsDb => new NotificationMentionsDb(connectionStringSettings);
 
+        public OrganizationsDb Organizations => new OrganizationsDb(connectionStringSettings);
+
+        public OrganizationUsersDb OrganizationUsers => new OrganizationUsersDb(connectionStringSettings);
+
         public RemoteDataDb RemoteData => new RemoteDataDb(connectionStringSettings);
+
+        public SupplierPortalDb SupplierPortal => new SupplierPortalDb(connectionStringSettings);
 
         public TableDb Table => new TableDb(connectionStringSettings);
 

@@ -23,11 +23,14 @@ namespace Pims
     /// </summary>
     public class UserInfo
     {
-        public UserInfo(bool isAdmin)
+        public UserInfo(bool isAdmin, Access canManageOrganizationsAndOrganizationUsers = Access.None)
         {
             IsAdmin = isAdmin;
+            CanManageOrganizationsAndOrganizationUsers = canManageOrganizationsAndOrganizationUsers;
         }
 
         public bool IsAdmin { get; }
+
+        public Access CanManageOrganizationsAndOrganizationUsers { get; }
     }
 }

@@ -4,6 +4,7 @@ using Renraro.Data;
 using Renraro.Lib.Security;
 using Renraro.Model;
 using Renraro.Security;
+using System;
 using System.Security.Claims;
 using System.Security.Principal;
 
@@ -28,9 +29,16 @@ namespace Pims
     /// </summary>
     public static class SesInfoFactory
     {
-        public static ISesInfo CreateSesInfo(IRenraroConnectionStringSettings connectionStringSettings, IIdentity identity, UserAccessType userAccessType) =>
-            new SesInfo(connectionStringSettings, new CommonUserInfo(identity?.Name,
-                new UserInfo((identity as ClaimsIdentity)?.HasClaim(((ClaimsIdentity)identity).RoleClaimType, "Admin") == true)));
+        /// <summary>
+        /// The session of a signed-in user: the roles and accesses come from the claims of the identity
+        /// </summary>
+        public static ISesInfo CreateSesInfo(IRenraroConnectionStringSettings connectionStringSettings, IIdentity identity, UserAccessType userAccessType)
+        {
+            var claims = identity as ClaimsIdentity;
+            Enum.TryParse(claims?.FindFirst(nameof(UserInfo.CanManageOrganizationsAndOrganizationUsers))?.Value, out Access organizationsAccess);
+            return new SesInfo(connectionStringSettings, new CommonUserInfo(identity?.Name,
+                new UserInfo(claims?.HasClaim(claims.RoleClaimType, "Admin") == true, organizationsAccess)));
+        }
 
         public static ISesInfo CreateSesInfoForOrganizationUser(IRenraroConnectionStringSettings connectionStringSettings, string organizationUser) =>
             new SesInfo(connectionStringSettings, new CommonUserInfo(organizationUser, new UserInfo(false)));

@@ -1,3 +1,4 @@
+using Pims.Dal;
 using Renraro.Data;
 using System;
 using System.Collections.Concurrent;
@@ -121,6 +122,6 @@ namespace Renraro.Api
         /// The organization, or null when there is no such organization
         /// </summary>
         public IOrganization Get(int organizationId) =>
-            db.Query("select ID, Name from Organizations where ID = @p0", r => new Organization { ID = Convert.ToInt32(r["ID"]), Name = (string)r["Name"] }, organizationId).FirstOrDefault();
+            db.Query("select * from Organizations where ID = @p0", OrganizationsDb.Read, organizationId).FirstOrDefault();
     }
 }

@@ -19,7 +19,14 @@ create table AuditLog (Id integer primary key, Time text not null, UserId text, 
 create table RemoteConnections (ID integer primary key, Name text, ConnectionString text not null, ProviderName text not null default 'Mono.Data.Sqlite');
 create table Remotes (ID integer primary key, Name text not null, ConnectionID integer not null references RemoteConnections (ID), IsClusterQuery integer not null default 0, Source text not null);
 
-create table Organizations (ID integer primary key, Name text not null);
+create table Organizations (ID integer primary key, Name text not null, Abbreviation text, IsActive integer not null default 1);
+create table OrganizationUsers (Id integer primary key, OrganizationId integer not null, UserId text not null unique, OrgUserId text not null, Name text, Email text, Roles text,
+    Status text not null default 'PendingActivation', ActivationGuid text, ActivationGuidExpiry datetime, PasswordHash text);
+create table SupplierPortalSettings (PortalUrl text, ItemsBaseFeatureId integer not null);
+
+-- Jobs for the application server (it is not part of this site) and the operations asked of them
+create table Jobs (ID integer primary key, Name text not null, Parameters text, CreatedBy text, Created datetime not null);
+create table JobOperations (ID integer primary key, JobID integer not null, Operation text not null, UserId text, Created datetime not null);
 
 -- Comments on items and the users and organizations they mention
 create table NotificationComments (Id integer primary key, ItemId integer not null, FeatureId integer not null, DataLanguage text, Text text, UserId text, OrganizationId integer, Created datetime not null, Modified datetime);

@@ -13,5 +13,7 @@ namespace Renraro.ClientAPI.Models
         {
             this.sesInfo = sesInfo;
         }
+
+        public Access CanManageOrganizationsAndOrganizationUsers => sesInfo.CommonUserInfo.UserInfo.CanManageOrganizationsAndOrganizationUsers;
     }
 }

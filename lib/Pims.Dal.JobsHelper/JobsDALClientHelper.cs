@@ -1,0 +1,16 @@
+using Renraro.Jobs;
+
+namespace Pims.Dal.JobsHelper
+{
+    public static class JobsDALClientHelper
+    {
+        /// <summary>
+        /// Persists the job with an operation that asks the application server to start it
+        /// </summary>
+        public static void CreateAndPersistJobAndJobOperation(Job job, Jobs jobs, JobOperations jobOperations, string userId, ISesInfo sesInfo)
+        {
+            var jobId = jobs.Insert(job, userId);
+            jobOperations.Insert(jobId, "Start", userId);
+        }
+    }
+}

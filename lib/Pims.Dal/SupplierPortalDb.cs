@@ -1,0 +1,45 @@
+using Renraro.Api;
+using Renraro.Data;
+using Renraro.Model;
+using System;
+using System.Linq;
+
+namespace Pims.Dal
+{
+    /// <summary>
+    /// The general settings of the supplier portal
+    /// </summary>
+    public class SupplierPortalDb : Db
+    {
+        public SupplierPortalDb(IRenraroConnectionStringSettings connectionStringSettings) : base(connectionStringSettings)
+        {
+        }
+
+        /// <summary>
+        /// The settings; when there are none yet, they are made with no portal address, for the items of the Product base feature
+        /// </summary>
+        public ISupplierPortalGeneralSettings GetOrCreate(CFeatures features)
+        {
+            var settings = Query("select * from SupplierPortalSettings", r => new SupplierPortalGeneralSettings
+            {
+                PortalUrl = r["PortalUrl"] as string,
+                ItemsBaseFeatureId = Convert.ToInt32(r["ItemsBaseFeatureId"]),
+            }).FirstOrDefault();
+            if (settings == null)
+            {
+                settings = new SupplierPortalGeneralSettings { ItemsBaseFeatureId = features.GetCFeatureByNameOrId("Product").ID };
+                Execute("insert into SupplierPortalSettings (ItemsBaseFeatureId) values (@p0)", settings.ItemsBaseFeatureId);
+            }
+            return settings;
+        }
+
+        private class SupplierPortalGeneralSettings : ISupplierPortalGeneralSettings
+        {
+            public string PortalUrl { get; set; }
+
+            public int ItemsBaseFeatureId { get; set; }
+
+            public string TryGetPortalUrl() => string.IsNullOrWhiteSpace(PortalUrl) ? null : PortalUrl;
+        }
+    }
+}

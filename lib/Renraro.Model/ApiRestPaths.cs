@@ -1,0 +1,18 @@
+namespace Renraro.Model
+{
+    /// <summary>
+    /// The routes of the API that more than one client knows
+    /// </summary>
+    public static class ApiRestPaths
+    {
+        public const string GET_ALL_ORGANIZATIONS = "organizations/all";
+        public const string GET_ORGANIZATIONS = "organizations";
+        public const string GET_ORGANIZATION_BY_ID = "organizations/{id:int}";
+        public const string INSERT_ORGANIZATION = "organizations";
+        public const string UPDATE_ORGANIZATION = "organizations";
+        public const string DELETE_ORGANIZATION = "organizations/{id:int}";
+        public const string GET_USER_BY_ACTIVATION_GUID = "organizations/users/activation/{activationId:guid}";
+        public const string ACTIVATE_USER = "organizations/users/activation/{activationId:guid}/activate";
+        public const string RESET_PASSWORD = "organizations/users/activation/{activationId:guid}/resetpassword";
+    }
+}
