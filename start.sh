@@ -6,13 +6,13 @@
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
 port=${1:-8080}
-export RENRARO_DATA=${RENRARO_DATA:-$root/data}
+export RENRARO_DATA=${RENRARO_DATA:-$root/data} STUBS_PORT=${STUBS_PORT:-5080}
 run=$(mktemp -d)
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$run"' EXIT
 trap 'exit 0' TERM INT
 [ -f "$root/src/bin/Renraro.ClientAPI.dll" ] || dotnet build "$root/Renraro.slnx"
 sed -e "s|@PORT@|$port|g" -e "s|@ROOT@|$root|g" -e "s|@RUN@|$run|g" "$root/nginx.conf" > "$run/nginx.conf"
-mono "$root/stubs/Renraro.StubServers/bin/Debug/net48/Renraro.StubServers.exe" "${STUBS_PORT:-5080}" "$root/src/Web.config" &
+mono "$root/stubs/Renraro.StubServers/bin/Debug/net48/Renraro.StubServers.exe" "$STUBS_PORT" "$root/src/Web.config" &
 fastcgi-mono-server4 /applications=/:"$root/src" /socket=unix:"$run/fastcgi.sock" &
 nginx -c "$run/nginx.conf" &
 echo "Site on http://127.0.0.1:$port/"

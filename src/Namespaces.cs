@@ -7,3 +7,5 @@ namespace Renraro.ClientAPI.Utilities.Web.Services { }
 namespace Pims.Sql { }
 namespace Pims.Dal.Interfaces { }
 namespace Renraro.Model.SesInfoBuilder { }
+namespace Pims.Utils.Require { }
+namespace Renraro.Lib.Security.Pims { }

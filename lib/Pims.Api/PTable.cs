@@ -97,6 +97,8 @@ namespace Pims.Api
 
         public bool IsNew { get; internal set; }
 
+        public SupplierItemStatus SupplierItemStatus { get; internal set; }
+
         internal List<PValue> Values { get; } = new List<PValue>();
 
         /// <summary>
@@ -148,7 +150,7 @@ namespace Pims.Api
             {
                 throw new InvalidOperationException("Rows are added between BeginUpdate and EndUpdate.");
             }
-            var row = new PRow(itemId, parentId, order, feature, language) { IsNew = true, Version = PRowVersion.Edited };
+            var row = new PRow(itemId, parentId, order, feature, language) { IsNew = true, Version = PRowVersion.Edited, SupplierItemStatus = supplierItemStatus };
             Rows.Add(row);
             return row;
         }

@@ -13,6 +13,8 @@ namespace Pims.Dal
 
         Jobs Jobs { get; }
 
+        MetadataDb Metadata { get; }
+
         NotificationCommentsDb NotificationCommentsDb { get; }
 
         NotificationMentionsDb NotificationMentionsDb { get; }
@@ -44,6 +46,8 @@ namespace Pims.Dal
         public JobOperations JobOperations => new JobOperations(connectionStringSettings);
 
         public Jobs Jobs => new Jobs(connectionStringSettings);
+
+        public MetadataDb Metadata => new MetadataDb(connectionStringSettings);
 
         public NotificationCommentsDb NotificationCommentsDb => new NotificationCommentsDb(connectionStringSettings);
 

@@ -1,4 +1,5 @@
 using Renraro.Data;
+using Renraro.Security;
 
 namespace Pims.Dal
 {
@@ -8,6 +9,9 @@ namespace Pims.Dal
     public interface IMetadata
     {
         string License { get; }
+
+        /// <summary>The identity of this installation, which a licence is issued to</summary>
+        string SystemIdentity { get; }
     }
 
     public class MetadataDb : Db
@@ -16,11 +20,16 @@ namespace Pims.Dal
         {
         }
 
-        public IMetadata GetMetadata() => Query("select License from Metadata", r => new Metadata { License = r["License"] as string })[0];
+        public IMetadata GetMetadata() =>
+            Query("select License, SystemIdentity from Metadata", r => new Metadata { License = r["License"] as string, SystemIdentity = (string)r["SystemIdentity"] })[0];
+
+        public void SaveLicense(IPimsLicense license) => Execute("update Metadata set License = @p0", license.LicenseText);
 
         private class Metadata : IMetadata
         {
             public string License { get; set; }
+
+            public string SystemIdentity { get; set; }
         }
     }
 }

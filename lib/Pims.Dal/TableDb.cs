@@ -66,7 +66,8 @@ namespace Pims.Dal
             {
                 if (row.IsNew)
                 {
-                    row.ItemID = Insert("insert into Items (ID, BaseFeatureID, ParentID, OrderNr) values (nullif(@p0, 0), @p1, @p2, @p3)", row.ItemID, row.FeatureBase.ID, row.ParentID, row.Order);
+                    row.ItemID = Insert("insert into Items (ID, BaseFeatureID, ParentID, OrderNr, SupplierItemStatus) values (nullif(@p0, 0), @p1, @p2, @p3, @p4)",
+                        row.ItemID, row.FeatureBase.ID, row.ParentID, row.Order, row.SupplierItemStatus.ToString());
                     row.IsNew = false;
                 }
                 Execute("update Items set ParentID = @p1 where ID = @p0", row.ItemID, row.ParentID);

@@ -1,6 +1,7 @@
 using Pims.Dal;
 using Renraro.Api;
 using Renraro.Data;
+using Renraro.Lib.Exceptions.Pims;
 using Renraro.Lib.Security;
 using Renraro.Model;
 using Renraro.Security;
@@ -22,6 +23,10 @@ namespace Pims
         IDAL DAL { get; }
 
         IPimsLicense License { get; }
+
+        string SystemIdentity { get; }
+
+        void ValidateLicense(IPimsLicense license);
     }
 
     /// <summary>
@@ -71,11 +76,39 @@ namespace Pims
             {
                 using (var metadataDb = new MetadataDb(connectionStringSettings))
                 {
-                    var licenseManager = new PimsLicenseManager(LicensePublicKey);
-                    licenseManager.Load(metadataDb.GetMetadata().License);
-                    return (IPimsLicense)licenseManager.Certificate;
+                    return load(metadataDb.GetMetadata().License);
                 }
             }
+        }
+
+        public string SystemIdentity
+        {
+            get
+            {
+                using (var metadataDb = new MetadataDb(connectionStringSettings))
+                {
+                    return metadataDb.GetMetadata().SystemIdentity;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Verifies a licence's signature and that it is issued to this installation
+        /// </summary>
+        public void ValidateLicense(IPimsLicense license)
+        {
+            load(license.LicenseText);
+            if (license.SystemIdentity != SystemIdentity)
+            {
+                throw new PimsLicenseException("The licence is issued to another installation.");
+            }
+        }
+
+        private static IPimsLicense load(string license)
+        {
+            var licenseManager = new PimsLicenseManager(LicensePublicKey);
+            licenseManager.Load(license);
+            return (IPimsLicense)licenseManager.Certificate;
         }
     }
 }

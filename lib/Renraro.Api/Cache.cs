@@ -17,6 +17,12 @@ namespace Renraro.Api
 
         CFeatures Features { get; }
 
+        ItemStatistics ItemStatistics { get; }
+
+        LanguageStatistics LanguageStatistics { get; }
+
+        UserStatistics UserStatistics { get; }
+
         void MakeSureIsUpToDate(UpdateFlags flags);
 
         COrganizations Organizations { get; }
@@ -70,7 +76,24 @@ namespace Renraro.Api
             }
         }
 
+        public ItemStatistics ItemStatistics => new ItemStatistics
+        {
+            SkuCount = count("select count(*) from Items join Features on Features.ID = Items.BaseFeatureID where Features.Name = 'Product'"),
+            SupplierItemsCount = count("select count(*) from Items where SupplierItemStatus <> 'INTERNAL'"),
+        };
+
+        public LanguageStatistics LanguageStatistics => new LanguageStatistics { ActiveLanguagesCount = count("select count(*) from Languages where IsActive = 1") };
+
+        public UserStatistics UserStatistics => new UserStatistics
+        {
+            AdministratorCount = count("select count(*) from Users where Role = 'Admin'"),
+            EditorCount = count("select count(*) from Users where Role = 'Editor'"),
+            ReaderCount = count("select count(*) from Users where Role = 'Reader'"),
+        };
+
         public COrganizations Organizations => new COrganizations(db);
+
+        private int count(string sql) => Convert.ToInt32(db.Scalar(sql));
 
         public IEnumerable<CRemote> Remotes => db.Query("select * from Remotes order by Name", r => new CRemote
         {

@@ -1,12 +1,12 @@
 -- The Renraro database (SQLite), applied when its file does not exist, with the plainest seed data.
-create table Metadata (License text);
-insert into Metadata (License) values (null);
+create table Metadata (License text, SystemIdentity text not null);
+insert into Metadata (License, SystemIdentity) values (null, lower(hex(randomblob(16))));
 
 create table Languages (Language text primary key collate nocase, Name text not null, CultureInfoName text, IsActive integer not null);
 insert into Languages values ('en', 'English', 'en-US', 1), ('nl', 'Dutch', 'nl-NL', 1), ('de', 'German', 'de-DE', 0);
 
-create table Users (UserId text primary key, Name text, Language text);
-insert into Users values ('admin', 'Administrator', 'en'), ('editor', 'Editor', 'nl');
+create table Users (UserId text primary key, Name text, Language text, Role text not null default 'Reader');
+insert into Users values ('admin', 'Administrator', 'en', 'Admin'), ('editor', 'Editor', 'nl', 'Editor');
 
 create table Groups (GroupId text primary key, Name text, Description text, IsActive integer not null);
 create table GroupUsers (GroupId text not null, UserId text not null, primary key (GroupId, UserId));
@@ -38,9 +38,10 @@ insert into Features values (1, 'Product', null, 'String', 0), (2, 'SKU', 1, 'St
     (5, 'Image', 1, 'Image', 0), (6, 'Brand', null, 'String', 1), (7, 'View', null, 'String', 1);
 
 -- Items of a base feature, and their values per feature and language ('' when not localized)
-create table Items (ID integer primary key, BaseFeatureID integer not null, ParentID integer not null default 0, OrderNr integer not null default 0);
+create table Items (ID integer primary key, BaseFeatureID integer not null, ParentID integer not null default 0, OrderNr integer not null default 0,
+    SupplierItemStatus text not null default 'INTERNAL');
 create table ItemValues (ItemID integer not null, FeatureID integer not null, Language text not null default '', String text, Text text, primary key (ItemID, FeatureID, Language));
-insert into Items values (1, 1, 0, 1), (2, 1, 0, 2), (3, 6, 0, 1);
+insert into Items (ID, BaseFeatureID, ParentID, OrderNr) values (1, 1, 0, 1), (2, 1, 0, 2), (3, 6, 0, 1);
 insert into ItemValues values (1, 1, '', 'Chair', null), (1, 2, '', 'CH-1', null), (1, 4, '', '49.95', null), (2, 1, '', 'Table', null), (2, 2, '', 'TA-1', null), (3, 6, '', 'Renraro', null);
 
 -- Configuration trees of the features, the item dependencies among their nodes, and default values per language

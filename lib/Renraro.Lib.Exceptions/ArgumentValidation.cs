@@ -23,6 +23,14 @@ namespace Renraro.Lib.Exceptions
             }
         }
 
+        public static void ThrowIfNullOrEmpty(Guid value, string paramName)
+        {
+            if (value == Guid.Empty)
+            {
+                throw new ArgumentException($"The value of '{paramName}' may not be empty.", paramName);
+            }
+        }
+
         public static void ThrowIfLargerThan(int? value, int maxValue, string paramName, string message)
         {
             if (value > maxValue)

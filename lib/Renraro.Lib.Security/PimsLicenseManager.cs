@@ -41,7 +41,7 @@ namespace Renraro.Lib.Security
                     {
                         throw new PimsLicenseException("The licence signature is not valid.");
                     }
-                    Certificate = JsonConvert.DeserializeObject<PimsLicense>(Encoding.UTF8.GetString(terms));
+                    Certificate = PimsLicense.Read(license);
                 }
             }
             catch (Exception e) when (!(e is PimsLicenseException))
@@ -56,6 +56,33 @@ namespace Renraro.Lib.Security
     /// </summary>
     public class PimsLicense : IPimsLicense
     {
+        /// <summary>
+        /// The terms of a licence text, not verified
+        /// </summary>
+        public static PimsLicense Read(string license)
+        {
+            var terms = JsonConvert.DeserializeObject<PimsLicense>(Encoding.UTF8.GetString(Convert.FromBase64String(license.Split('.')[0])));
+            terms.LicenseText = license;
+            return terms;
+        }
+
+        public string ID { get; set; }
+
+        public string LicenseHolderName { get; set; }
+
+        public string SystemIdentity { get; set; }
+
+        [JsonIgnore]
+        public string LicenseText { get; private set; }
+
+        public Guid? ContentStoreTenantId { get; set; }
+
+        public string ContentStoreTenantDomain { get; set; }
+
+        public int NumberOfContentStores { get; set; }
+
+        public bool UnlimitedContentStores { get; set; }
+
         public bool ERPAddInForAX { get; set; }
 
         public bool ERPAddInForD365BC { get; set; }

@@ -13,6 +13,10 @@ namespace Renraro.Model
         public const string DELETE_ORGANIZATION = "organizations/{id:int}";
         public const string GET_USER_BY_ACTIVATION_GUID = "organizations/users/activation/{activationId:guid}";
         public const string ACTIVATE_USER = "organizations/users/activation/{activationId:guid}/activate";
+        public const string LICENSES = "licenses";
+        public const string LICENSES_SUPPLIER_PORTAL = "licenses/supplierportal";
+        public const string LICENSES_STATUS = "licenses/status";
+        public const string LICENSES_UPDATE = "licenses/update";
         public const string RESET_PASSWORD = "organizations/users/activation/{activationId:guid}/resetpassword";
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the servers outside the ClientAPI (see README), one HTTP listener on 127.0.0.1:
 //   GET /token?name=...&role=...  the sign-in service: mints the JWT that the API accepts (HS256 with the key in
 //                                 src/Web.config, one hour); each further query parameter becomes a claim of that name.
+//   /licenses/...                 the licence service: refuses every request (403).
 // Usage: mono Renraro.StubServers.exe <port> <path of the API's Web.config>
 using Microsoft.IdentityModel.Tokens;
 using System;
@@ -28,8 +29,9 @@ namespace Renraro.StubServers
                 var context = listener.GetContext();
                 try
                 {
-                    var (status, body) = context.Request.Url.AbsolutePath == "/token"
-                        ? (200, mintToken(context.Request, signingKey))
+                    var path = context.Request.Url.AbsolutePath;
+                    var (status, body) = path == "/token" ? (200, mintToken(context.Request, signingKey))
+                        : path.StartsWith("/licenses/") ? (403, "No licence is issued to this installation.")
                         : (404, "Not found");
                     reply(context.Response, status, body);
                 }
