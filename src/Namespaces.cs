@@ -9,3 +9,5 @@ namespace Pims.Dal.Interfaces { }
 namespace Renraro.Model.SesInfoBuilder { }
 namespace Pims.Utils.Require { }
 namespace Renraro.Lib.Security.Pims { }
+namespace Renraro.Api.Exceptions { }
+namespace Pims.Web.Client { }

@@ -38,8 +38,8 @@ namespace Renraro.ClientAPI.Tests
             }
         }
 
-        /// <summary>Runs SQL on the site's database, e.g. to put in what no job of the site can</summary>
-        public void Sql(string sql, string file = "renraro.db")
+        /// <summary>Runs SQL on the site's database, e.g. to put in what no job of the site can; answers the first value it selects</summary>
+        public object Sql(string sql, string file = "renraro.db")
         {
             using (var connection = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
             {
@@ -47,7 +47,7 @@ namespace Renraro.ClientAPI.Tests
                 connection.Open();
                 var command = connection.CreateCommand();
                 command.CommandText = sql;
-                command.ExecuteNonQuery();
+                return command.ExecuteScalar();
             }
         }
 
@@ -63,6 +63,11 @@ namespace Renraro.ClientAPI.Tests
             var request = new HttpRequestMessage(method, path);
             if (token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             if (body != null) request.Content = new StringContent(body as string ?? JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
+            return Send(request);
+        }
+
+        public HttpResponseMessage Send(HttpRequestMessage request)
+        {
             try
             {
                 return http.SendAsync(request).Result;

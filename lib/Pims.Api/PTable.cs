@@ -31,6 +31,20 @@ namespace Pims.Api
         public int FeatureID { get; set; }
 
         public string Language { get; set; } = "";
+
+        /// <summary>
+        /// The value as JSON
+        /// </summary>
+        public string GetJson(SecurityHandling securityHandling, object formatting) =>
+            Newtonsoft.Json.JsonConvert.SerializeObject(this, new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver() });
+    }
+
+    /// <summary>
+    /// Whether reading a value checks the user's rights on it
+    /// </summary>
+    public enum SecurityHandling
+    {
+        Ignore,
     }
 
     public class ValueSingle : PValue

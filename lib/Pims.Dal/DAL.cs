@@ -7,6 +7,8 @@ namespace Pims.Dal
     /// </summary>
     public interface IDAL
     {
+        Binaries Binaries { get; }
+
         ConfigsDb Configs { get; }
 
         JobOperations JobOperations { get; }
@@ -40,6 +42,8 @@ namespace Pims.Dal
         {
             this.connectionStringSettings = connectionStringSettings;
         }
+
+        public Binaries Binaries => new Binaries(connectionStringSettings);
 
         public ConfigsDb Configs => new ConfigsDb(connectionStringSettings);
 

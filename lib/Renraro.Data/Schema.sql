@@ -47,3 +47,6 @@ insert into ItemValues values (1, 1, '', 'Chair', null), (1, 2, '', 'CH-1', null
 -- Configuration trees of the features, the item dependencies among their nodes, and default values per language
 create table Configs (ID integer primary key, FeatureID integer not null, ParentID integer, RefID integer not null, OrderNr integer not null, NodeType text not null, ConfigChoice text);
 create table ConfigSpecs (ConfigID integer not null, Language text not null, Value text, primary key (ConfigID, Language));
+
+-- Binaries (files and images): their bytes per variant state
+create table Binaries (ID text not null, State text not null, DataType text not null, FileName text, FileExtension text, Modified datetime, Data blob not null, primary key (ID, State));

@@ -31,6 +31,14 @@ namespace Renraro.Lib.Exceptions
             }
         }
 
+        public static void ThrowIfLessThanOrEqual(int value, int limit, string paramName)
+        {
+            if (value <= limit)
+            {
+                throw new ArgumentOutOfRangeException(paramName, value, $"The value of '{paramName}' must be larger than {limit}.");
+            }
+        }
+
         public static void ThrowIfLargerThan(int? value, int maxValue, string paramName, string message)
         {
             if (value > maxValue)
