@@ -11,6 +11,8 @@ namespace Pims.Dal
 
         ConfigsDb Configs { get; }
 
+        DashboardWidgetsDb DashboardWidgets { get; }
+
         JobOperations JobOperations { get; }
 
         Jobs Jobs { get; }
@@ -46,6 +48,8 @@ namespace Pims.Dal
         public Binaries Binaries => new Binaries(connectionStringSettings);
 
         public ConfigsDb Configs => new ConfigsDb(connectionStringSettings);
+
+        public DashboardWidgetsDb DashboardWidgets => new DashboardWidgetsDb(connectionStringSettings);
 
         public JobOperations JobOperations => new JobOperations(connectionStringSettings);
 

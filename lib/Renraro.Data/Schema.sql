@@ -50,3 +50,8 @@ create table ConfigSpecs (ConfigID integer not null, Language text not null, Val
 
 -- Binaries (files and images): their bytes per variant state
 create table Binaries (ID text not null, State text not null, DataType text not null, FileName text, FileExtension text, Modified datetime, Data blob not null, primary key (ID, State));
+
+-- Dashboards (users and widget layout as JSON lists) and their widgets (settings and stored result as JSON)
+create table Dashboards (Id integer primary key, Type text not null, Name text, UserIds text not null, WidgetIds text not null, ModifiedBy text);
+create table DashboardWidgets (Id integer primary key, Type text not null, WidgetType text not null, Settings text not null, CreatedBy text, Created datetime not null,
+    ModifiedBy text, Modified datetime not null, ResultUpdated datetime not null, Result text, RefreshMode text not null, Title text);
