@@ -18,12 +18,7 @@ namespace Renraro.ClientAPI.Tests
             admin = site.Token("name=admin&role=Admin");
         }
 
-        private HttpResponseMessage post(string path, byte[] bytes, string fileName = "f.bin")
-        {
-            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new MultipartFormDataContent { { new ByteArrayContent(bytes), "file", fileName } } };
-            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", admin);
-            return site.Send(request);
-        }
+        private HttpResponseMessage post(string path, byte[] bytes, string fileName = "f.bin") => site.Upload(path, admin, bytes, fileName);
 
         private byte[] stored(string id) => (byte[])site.Sql($"select Data from Binaries where ID = '{Guid.Parse(id)}'");
 

@@ -18,7 +18,8 @@ namespace Renraro.ClientAPI.Tests
     public sealed class Site : IDisposable
     {
         private readonly Process process;
-        private readonly int stubsPort = freePort();
+        /// <summary>The port of the stub servers (README)</summary>
+        public int StubsPort { get; } = freePort();
         private readonly HttpClient http = new HttpClient();
 
         public Site()
@@ -28,7 +29,7 @@ namespace Renraro.ClientAPI.Tests
             var port = freePort();
             var start = new ProcessStartInfo("bash", $"{root}/start.sh {port}") { UseShellExecute = false };
             start.EnvironmentVariables["RENRARO_DATA"] = Data;
-            start.EnvironmentVariables["STUBS_PORT"] = stubsPort.ToString();
+            start.EnvironmentVariables["STUBS_PORT"] = StubsPort.ToString();
             process = Process.Start(start);
             http.BaseAddress = new Uri($"http://127.0.0.1:{port}/");
             for (var tries = 0; !isUp(); tries++)
@@ -56,13 +57,21 @@ namespace Renraro.ClientAPI.Tests
 
         /// <summary>A token of the sign-in stand-in, e.g. Token("name=admin&amp;role=Admin")</summary>
         public string Token(string query) =>
-            new HttpClient().GetStringAsync($"http://127.0.0.1:{stubsPort}/token?{query}").Result;
+            new HttpClient().GetStringAsync($"http://127.0.0.1:{StubsPort}/token?{query}").Result;
 
         public HttpResponseMessage Send(HttpMethod method, string path, string token = null, object body = null)
         {
             var request = new HttpRequestMessage(method, path);
             if (token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             if (body != null) request.Content = new StringContent(body as string ?? JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
+            return Send(request);
+        }
+
+        /// <summary>Posts a file as multipart form data</summary>
+        public HttpResponseMessage Upload(string path, string token, byte[] bytes, string fileName)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new MultipartFormDataContent { { new ByteArrayContent(bytes), "file", fileName } } };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             return Send(request);
         }
 

@@ -3,7 +3,6 @@ using Renraro.Data;
 using Renraro.Model;
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace Pims.Dal
@@ -24,7 +23,7 @@ namespace Pims.Dal
         {
             foreach (var spec in configSpecs)
             {
-                if (!isValid(spec.Value, feature.DataType))
+                if (!feature.IsValidValue(spec.Value))
                 {
                     throw new ArgumentException($"'{spec.Value}' is no valid {feature.DataType} value for {feature.Name}.");
                 }
@@ -37,20 +36,5 @@ namespace Pims.Dal
         }
 
         public void DeleteByConfigId(int configId) => Execute("delete from ConfigSpecs where ConfigID = @p0", configId);
-
-        private static bool isValid(string value, FeatureDataType dataType)
-        {
-            switch (dataType)
-            {
-                case FeatureDataType.Number:
-                    return decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out _);
-                case FeatureDataType.Boolean:
-                    return bool.TryParse(value, out _);
-                case FeatureDataType.Date:
-                    return DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out _);
-                default:
-                    return true;
-            }
-        }
     }
 }

@@ -7,11 +7,15 @@ namespace Pims.Dal
     /// </summary>
     public interface IDAL
     {
+        AiValueGenerationTemplatesDb AiValueGenerationTemplates { get; }
+
         Binaries Binaries { get; }
 
         ConfigsDb Configs { get; }
 
         DashboardWidgetsDb DashboardWidgets { get; }
+
+        Pims.Dal.ImportMappings.ImportMappingSetsDb ImportMappingSetsDb { get; }
 
         JobOperations JobOperations { get; }
 
@@ -29,6 +33,8 @@ namespace Pims.Dal
 
         RemoteDataDb RemoteData { get; }
 
+        SettingsDb SettingsDb { get; }
+
         SupplierPortalDb SupplierPortal { get; }
 
         TableDb Table { get; }
@@ -45,11 +51,15 @@ namespace Pims.Dal
             this.connectionStringSettings = connectionStringSettings;
         }
 
+        public AiValueGenerationTemplatesDb AiValueGenerationTemplates => new AiValueGenerationTemplatesDb(connectionStringSettings);
+
         public Binaries Binaries => new Binaries(connectionStringSettings);
 
         public ConfigsDb Configs => new ConfigsDb(connectionStringSettings);
 
         public DashboardWidgetsDb DashboardWidgets => new DashboardWidgetsDb(connectionStringSettings);
+
+        public Pims.Dal.ImportMappings.ImportMappingSetsDb ImportMappingSetsDb => new Pims.Dal.ImportMappings.ImportMappingSetsDb(connectionStringSettings);
 
         public JobOperations JobOperations => new JobOperations(connectionStringSettings);
 
@@ -66,6 +76,8 @@ namespace Pims.Dal
         public OrganizationUsersDb OrganizationUsers => new OrganizationUsersDb(connectionStringSettings);
 
         public RemoteDataDb RemoteData => new RemoteDataDb(connectionStringSettings);
+
+        public SettingsDb SettingsDb => new SettingsDb(connectionStringSettings);
 
         public SupplierPortalDb SupplierPortal => new SupplierPortalDb(connectionStringSettings);
 

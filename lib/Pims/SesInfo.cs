@@ -16,6 +16,8 @@ namespace Pims
     /// </summary>
     public interface ISesInfo
     {
+        ApplicationPermission ApplicationPermission { get; }
+
         ICache Cache { get; }
 
         CommonUserInfo CommonUserInfo { get; }
@@ -40,9 +42,13 @@ namespace Pims
         public static ISesInfo CreateSesInfo(IRenraroConnectionStringSettings connectionStringSettings, IIdentity identity, UserAccessType userAccessType)
         {
             var claims = identity as ClaimsIdentity;
-            Enum.TryParse(claims?.FindFirst(nameof(UserInfo.CanManageOrganizationsAndOrganizationUsers))?.Value, out Access organizationsAccess);
+            Access access(string name) => Enum.TryParse(claims?.FindFirst(name)?.Value, out Access value) ? value : Access.None;
+            bool hasRole(string role) => claims?.HasClaim(claims.RoleClaimType, role) == true;
             return new SesInfo(connectionStringSettings, new CommonUserInfo(identity?.Name,
-                new UserInfo(claims?.HasClaim(claims.RoleClaimType, "Admin") == true, organizationsAccess)));
+                new UserInfo(hasRole("Admin"), access(nameof(UserInfo.CanManageOrganizationsAndOrganizationUsers)), new UserRoles(hasRole))))
+            {
+                ApplicationPermission = { CanImportDataWithoutValidation = access(nameof(ApplicationPermission.CanImportDataWithoutValidation)) },
+            };
         }
 
         public static ISesInfo CreateSesInfoForOrganizationUser(IRenraroConnectionStringSettings connectionStringSettings, string organizationUser) =>
@@ -65,6 +71,8 @@ namespace Pims
         }
 
         public ICache Cache => Renraro.Api.Cache.GetInstance(connectionStringSettings);
+
+        public ApplicationPermission ApplicationPermission { get; } = new ApplicationPermission();
 
         public CommonUserInfo CommonUserInfo { get; }
 

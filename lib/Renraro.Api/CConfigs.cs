@@ -44,11 +44,21 @@ namespace Renraro.Api
     public class CConfigs
     {
         private readonly List<CConfig> configs;
+        private readonly CFeatures features;
 
-        internal CConfigs(Db db)
+        internal CConfigs(Db db, CFeatures features)
         {
             configs = db.Query("select * from Configs", Read);
+            this.features = features;
         }
+
+        /// <summary>
+        /// The features that the nodes of the base features' configurations refer to with one of the choices, of the nodes that pass the filter
+        /// </summary>
+        public List<ICFeature> GetAllFeaturesMatchingConfigChoices(List<int> baseFeatureIds, List<ConfigChoice> configChoices, object feature,
+            Func<CConfig, bool> configFilter, object item, object context) =>
+            configs.Where(c => baseFeatureIds.Contains(c.FeatureID) && c.ParentID != null && configChoices.Contains(c.ConfigChoice) && configFilter(c))
+                .Select(c => c.RefID).Distinct().Select(features.GetByID).ToList();
 
         public CConfig Get(int configId) => configs.FirstOrDefault(c => c.ID == configId);
 
@@ -58,6 +68,12 @@ namespace Renraro.Api
         public CConfig GetRoot(int featureId) => configs.FirstOrDefault(c => c.FeatureID == featureId && c.ParentID == null);
 
         public IEnumerable<CConfig> GetChildren(int configId) => configs.Where(c => c.ParentID == configId);
+
+        /// <summary>
+        /// The features that the Default nodes of a feature's configuration refer to
+        /// </summary>
+        public HashSet<int> GetConfiguredFeatureIds(int featureId) =>
+            new HashSet<int>(configs.Where(c => c.FeatureID == featureId && c.ParentID != null && c.NodeType == CConfigNodeType.Default).Select(c => c.RefID));
 
         public bool HasConfiguration(int featureId) => configs.Any(c => c.FeatureID == featureId);
 

@@ -2,6 +2,7 @@ using Renraro.Data;
 using Renraro.Lib.Exceptions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Renraro.Api
@@ -20,7 +21,31 @@ namespace Renraro.Api
 
         FeatureDataType DataType { get; }
 
+        /// <summary>Whether the feature's value identifies an item</summary>
+        bool IsKey { get; }
+
         bool CanOrderItems { get; }
+    }
+
+    public static class FeatureValues
+    {
+        /// <summary>
+        /// Whether the text is a value of the feature's data type
+        /// </summary>
+        public static bool IsValidValue(this ICFeature feature, string value)
+        {
+            switch (feature.DataType)
+            {
+                case FeatureDataType.Number:
+                    return decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out _);
+                case FeatureDataType.Boolean:
+                    return bool.TryParse(value, out _);
+                case FeatureDataType.Date:
+                    return DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out _);
+                default:
+                    return true;
+            }
+        }
     }
 
     public enum FeatureDataType
@@ -44,6 +69,8 @@ namespace Renraro.Api
 
         public FeatureDataType DataType { get; set; }
 
+        public bool IsKey { get; set; }
+
         public bool CanOrderItems { get; set; }
     }
 
@@ -62,9 +89,12 @@ namespace Renraro.Api
                 Name = (string)r["Name"],
                 BaseFeatureID = (int?)(r["BaseFeatureID"] as long?),
                 DataType = (FeatureDataType)Enum.Parse(typeof(FeatureDataType), (string)r["DataType"]),
+                IsKey = Convert.ToBoolean(r["IsKey"]),
                 CanOrderItems = Convert.ToBoolean(r["CanOrderItems"]),
             });
         }
+
+        public IEnumerable<ICFeature> All => features;
 
         public ICFeature GetByID(int featureId) =>
             features.FirstOrDefault(f => f.ID == featureId) ?? throw new NotFoundException($"The feature {featureId} does not exist.");

@@ -28,6 +28,8 @@ namespace Renraro.Api
         COrganizations Organizations { get; }
 
         IEnumerable<CRemote> Remotes { get; }
+
+        CSettings Settings { get; }
     }
 
     /// <summary>
@@ -59,7 +61,9 @@ namespace Renraro.Api
         /// <summary>
         /// The configuration trees, loaded once until they are marked as changed
         /// </summary>
-        public CConfigs Configs => configs ?? (configs = new CConfigs(db));
+        public CConfigs Configs => configs ?? (configs = new CConfigs(db, Features));
+
+        public CSettings Settings => new CSettings(db);
 
         /// <summary>
         /// Marks the given parts as changed: they are loaded anew when next read
@@ -102,6 +106,24 @@ namespace Renraro.Api
             ConnectionID = Convert.ToInt32(r["ConnectionID"]),
             IsClusterQuery = Convert.ToBoolean(r["IsClusterQuery"]),
         });
+    }
+
+    /// <summary>
+    /// The settings objects
+    /// </summary>
+    public class CSettings
+    {
+        private readonly Db db;
+
+        internal CSettings(Db db)
+        {
+            this.db = db;
+        }
+
+        /// <summary>
+        /// The stored settings, or null when none are stored
+        /// </summary>
+        public T Get<T>() => db.Scalar("select Value from Settings where Name = @p0", typeof(T).Name) is string json ? Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json) : default;
     }
 
     [Flags]

@@ -33,9 +33,10 @@ create table NotificationComments (Id integer primary key, ItemId integer not nu
 create table NotificationMentions (Id integer primary key, CommentId integer not null, UserId text, OrganizationId integer, IsRead integer not null, Created datetime not null);
 
 -- Features: base features (BaseFeatureID null) and the features of their items
-create table Features (ID integer primary key, Name text not null unique collate nocase, BaseFeatureID integer, DataType text not null, CanOrderItems integer not null default 0);
-insert into Features values (1, 'Product', null, 'String', 0), (2, 'SKU', 1, 'String', 0), (3, 'Description', 1, 'Text', 0), (4, 'Price', 1, 'Number', 0),
-    (5, 'Image', 1, 'Image', 0), (6, 'Brand', null, 'String', 1), (7, 'View', null, 'String', 1);
+create table Features (ID integer primary key, Name text not null unique collate nocase, BaseFeatureID integer, DataType text not null, IsKey integer not null default 0,
+    CanOrderItems integer not null default 0);
+insert into Features values (1, 'Product', null, 'String', 0, 0), (2, 'SKU', 1, 'String', 1, 0), (3, 'Description', 1, 'Text', 0, 0), (4, 'Price', 1, 'Number', 0, 0),
+    (5, 'Image', 1, 'Image', 0, 0), (6, 'Brand', null, 'String', 0, 1), (7, 'View', null, 'String', 0, 1);
 
 -- Items of a base feature, and their values per feature and language ('' when not localized)
 create table Items (ID integer primary key, BaseFeatureID integer not null, ParentID integer not null default 0, OrderNr integer not null default 0,
@@ -55,3 +56,10 @@ create table Binaries (ID text not null, State text not null, DataType text not 
 create table Dashboards (Id integer primary key, Type text not null, Name text, UserIds text not null, WidgetIds text not null, ModifiedBy text);
 create table DashboardWidgets (Id integer primary key, Type text not null, WidgetType text not null, Settings text not null, CreatedBy text, Created datetime not null,
     ModifiedBy text, Modified datetime not null, ResultUpdated datetime not null, Result text, RefreshMode text not null, Title text);
+
+-- Import mapping sets: mappings and settings as JSON
+create table ImportMappingSets (Id integer primary key, BaseFeature text not null, Name text, UserName text, IsShared integer not null, Mappings text not null, Settings text not null);
+
+-- Settings objects as JSON under their type's name, and the prompt templates of the AI value generation
+create table Settings (Name text primary key, Value text not null);
+create table AiValueGenerationTemplates (Id integer primary key, Name text, BaseFeatureId integer not null, FeatureId integer, Prompt text not null);

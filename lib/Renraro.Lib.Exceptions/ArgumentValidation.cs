@@ -23,6 +23,14 @@ namespace Renraro.Lib.Exceptions
             }
         }
 
+        public static void ThrowIfNullOrEmpty(string value, string paramName)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                throw new ArgumentException($"The value of '{paramName}' may not be null or empty.", paramName);
+            }
+        }
+
         public static void ThrowIfNullOrEmpty(Guid value, string paramName)
         {
             if (value == Guid.Empty)

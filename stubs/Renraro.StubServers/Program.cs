@@ -2,10 +2,14 @@
 //   GET /token?name=...&role=...  the sign-in service: mints the JWT that the API accepts (HS256 with the key in
 //                                 src/Web.config, one hour); each further query parameter becomes a claim of that name.
 //   /licenses/...                 the licence service: refuses every request (403).
+//   POST .../chat/completions     an OpenAI-compatible chat endpoint: answers a mapping request ("Headers: ..." and "Features: ...")
+//                                 with the headers mapped to the features of the same name, any other prompt with a text made of it.
 // Usage: mono Renraro.StubServers.exe <port> <path of the API's Web.config>
 using Microsoft.IdentityModel.Tokens;
+using Newtonsoft.Json.Linq;
 using System;
 using System.IdentityModel.Tokens.Jwt;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Security.Claims;
@@ -32,6 +36,7 @@ namespace Renraro.StubServers
                     var path = context.Request.Url.AbsolutePath;
                     var (status, body) = path == "/token" ? (200, mintToken(context.Request, signingKey))
                         : path.StartsWith("/licenses/") ? (403, "No licence is issued to this installation.")
+                        : path.EndsWith("/chat/completions") ? (200, chatCompletion(context.Request))
                         : (404, "Not found");
                     reply(context.Response, status, body);
                 }
@@ -52,6 +57,18 @@ namespace Renraro.StubServers
                 expires: DateTime.UtcNow.AddHours(1),
                 signingCredentials: new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(signingKey)), SecurityAlgorithms.HmacSha256));
             return new JwtSecurityTokenHandler().WriteToken(token);
+        }
+
+        private static string chatCompletion(HttpListenerRequest request)
+        {
+            var prompt = (string)JObject.Parse(new StreamReader(request.InputStream).ReadToEnd())["messages"].Last()["content"];
+            string line(string name) => prompt.Split('\n').FirstOrDefault(l => l.StartsWith(name + ": "))?.Substring(name.Length + 2);
+            string[] items(string name) => line(name).Split(',').Select(item => item.Trim()).ToArray();
+            string normalized(string name) => new string(name.Where(char.IsLetterOrDigit).ToArray()).ToLowerInvariant();
+            var answer = line("Headers") != null && line("Features") != null
+                ? new JObject(items("Headers").Select(header => new JProperty(header, items("Features").FirstOrDefault(feature => normalized(feature) == normalized(header))))).ToString()
+                : $"Generated from the prompt \"{prompt}\": {string.Join(" ", Enumerable.Reverse(prompt.Split(' ')))}";
+            return new JObject(new JProperty("choices", new JArray(new JObject(new JProperty("message", new JObject(new JProperty("role", "assistant"), new JProperty("content", answer))))))).ToString();
         }
 
         private static void reply(HttpListenerResponse response, int status, string body)
