@@ -11,3 +11,5 @@ namespace Pims.Utils.Require { }
 namespace Renraro.Lib.Security.Pims { }
 namespace Renraro.Api.Exceptions { }
 namespace Pims.Web.Client { }
+namespace Pims.Web.Handlers { }
+namespace Renraro.Web.Logic { }

@@ -1,4 +1,5 @@
 using Renraro.Jobs;
+using Renraro.Model;
 
 namespace Pims.Dal.JobsHelper
 {
@@ -12,5 +13,11 @@ namespace Pims.Dal.JobsHelper
             var jobId = jobs.Insert(job, userId);
             jobOperations.Insert(jobId, "Start", userId);
         }
+
+        /// <summary>
+        /// The status of the user's latest jobs
+        /// </summary>
+        public static ApplicationServerStatus GetStatus(JobGlobalSettings settings, Jobs jobs, string username) =>
+            new ApplicationServerStatus { Jobs = jobs.GetLatestJobsOfUser(username, settings.StatusJobCount) };
     }
 }

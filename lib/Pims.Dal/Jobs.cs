@@ -1,6 +1,8 @@
 using Renraro.Data;
 using Renraro.Jobs;
+using Renraro.Model;
 using System;
+using System.Collections.Generic;
 
 namespace Pims.Dal
 {
@@ -15,6 +17,10 @@ namespace Pims.Dal
 
         public int Insert(Job job, string userId) =>
             Insert("insert into Jobs (Name, Parameters, CreatedBy, Created) values (@p0, @p1, @p2, @p3)", job.Name, job.Parameters, userId, DateTime.UtcNow);
+
+        public List<JobStatus> GetLatestJobsOfUser(string userId, int count) =>
+            Query("select Jobs.*, (select Operation from JobOperations where JobID = Jobs.ID order by ID desc limit 1) as Operation from Jobs where CreatedBy = @p0 order by ID desc limit @p1",
+                r => new JobStatus { Id = Convert.ToInt32(r["ID"]), Name = (string)r["Name"], Operation = r["Operation"] as string, Created = (DateTime)r["Created"] }, userId, count);
     }
 
     /// <summary>

@@ -55,6 +55,15 @@ namespace Pims.Dal
             }
         }
 
+        /// <summary>
+        /// The mentions of the user made in the window
+        /// </summary>
+        public NotificationMentionStatus GetItemMentionStatusForUser(string userId, DateTimeOffset fromDate, DateTimeOffset toDate)
+        {
+            var mentions = GetAllItemMentionsForUser(userId, null, fromDate, toDate).ToList();
+            return new NotificationMentionStatus { Count = mentions.Count, Mentions = mentions };
+        }
+
         public void UpdateRead(int mentionId, bool read) => Execute("update NotificationMentions set IsRead = @p1 where Id = @p0", mentionId, read);
     }
 }

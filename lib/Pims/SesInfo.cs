@@ -44,7 +44,7 @@ namespace Pims
             var claims = identity as ClaimsIdentity;
             Access access(string name) => Enum.TryParse(claims?.FindFirst(name)?.Value, out Access value) ? value : Access.None;
             bool hasRole(string role) => claims?.HasClaim(claims.RoleClaimType, role) == true;
-            return new SesInfo(connectionStringSettings, new CommonUserInfo(identity?.Name,
+            return new SesInfo(connectionStringSettings, new CommonUserInfo(identity?.Name ?? claims?.FindFirst("name")?.Value,
                 new UserInfo(hasRole("Admin"), access(nameof(UserInfo.CanManageOrganizationsAndOrganizationUsers)), new UserRoles(hasRole))))
             {
                 ApplicationPermission = { CanImportDataWithoutValidation = access(nameof(ApplicationPermission.CanImportDataWithoutValidation)) },

@@ -63,3 +63,4 @@ create table ImportMappingSets (Id integer primary key, BaseFeature text not nul
 -- Settings objects as JSON under their type's name, and the prompt templates of the AI value generation
 create table Settings (Name text primary key, Value text not null);
 create table AiValueGenerationTemplates (Id integer primary key, Name text, BaseFeatureId integer not null, FeatureId integer, Prompt text not null);
+create table ScheduledTasks (Id integer primary key, Name text not null, IsRunning integer not null default 0, LastRun datetime);

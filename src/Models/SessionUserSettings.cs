@@ -14,6 +14,8 @@ namespace Renraro.ClientAPI.Models
             this.sesInfo = sesInfo;
         }
 
+        public string UserID => sesInfo.CommonUserInfo.UserId;
+
         public Access CanManageOrganizationsAndOrganizationUsers => sesInfo.CommonUserInfo.UserInfo.CanManageOrganizationsAndOrganizationUsers;
     }
 }
