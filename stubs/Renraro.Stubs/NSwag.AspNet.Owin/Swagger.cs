@@ -86,7 +86,7 @@ namespace NSwag.Generation.WebApi
                     var methods = method.GetCustomAttributes().OfType<IActionHttpMethodProvider>().SelectMany(a => a.HttpMethods).Select(m => m.Method.ToLowerInvariant()).ToList();
                     foreach (var httpMethod in methods.Count > 0 ? methods : new List<string> { "post" })
                     {
-                        operations.Add((new OpenApiOperationDescription { Path = path, Method = httpMethod, Operation = methods.Count > 1 ? clone(operation) : operation }, controller, method));
+                        operations.Add((new OpenApiOperationDescription { Path = path, Method = httpMethod, Operation = operation }, controller, method));
                     }
                 }
             }
@@ -113,20 +113,6 @@ namespace NSwag.Generation.WebApi
         {
             type = Nullable.GetUnderlyingType(type) ?? (type.IsArray ? type.GetElementType() : type);
             return type.IsPrimitive || type.IsEnum || new[] { typeof(string), typeof(decimal), typeof(Guid), typeof(DateTime), typeof(DateTimeOffset) }.Contains(type);
-        }
-
-        private static OpenApiOperation clone(OpenApiOperation operation)
-        {
-            var copy = new OpenApiOperation();
-            foreach (var parameter in operation.Parameters)
-            {
-                copy.Parameters.Add(parameter);
-            }
-            foreach (var response in operation.Responses)
-            {
-                copy.Responses.Add(response);
-            }
-            return copy;
         }
     }
 }
