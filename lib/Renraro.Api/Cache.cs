@@ -39,6 +39,8 @@ namespace Renraro.Api
     {
         private static readonly ConcurrentDictionary<string, Cache> instances = new ConcurrentDictionary<string, Cache>();
 
+        private readonly IRenraroConnectionStringSettings connectionStringSettings;
+
         private readonly Db db;
 
         private CFeatures features;
@@ -47,6 +49,7 @@ namespace Renraro.Api
 
         private Cache(IRenraroConnectionStringSettings connectionStringSettings)
         {
+            this.connectionStringSettings = connectionStringSettings;
             db = new Db(connectionStringSettings);
         }
 
@@ -63,7 +66,7 @@ namespace Renraro.Api
         /// </summary>
         public CConfigs Configs => configs ?? (configs = new CConfigs(db, Features));
 
-        public CSettings Settings => new CSettings(db);
+        public CSettings Settings => new CSettings(new Pims.Dal.SettingsDb(connectionStringSettings));
 
         /// <summary>
         /// Marks the given parts as changed: they are loaded anew when next read
@@ -113,17 +116,17 @@ namespace Renraro.Api
     /// </summary>
     public class CSettings
     {
-        private readonly Db db;
+        private readonly Pims.Dal.SettingsDb settingsDb;
 
-        internal CSettings(Db db)
+        internal CSettings(Pims.Dal.SettingsDb settingsDb)
         {
-            this.db = db;
+            this.settingsDb = settingsDb;
         }
 
         /// <summary>
         /// The stored settings, or null when none are stored
         /// </summary>
-        public T Get<T>() => db.Scalar("select Value from Settings where Name = @p0", typeof(T).Name) is string json ? Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json) : default;
+        public T Get<T>() => settingsDb.Get<T>();
     }
 
     [Flags]
