@@ -32,9 +32,12 @@ namespace Renraro.ClientAPI.Tests
             site.Json(HttpMethod.Put, "config/DefaultValue?language=en", admin, new[] { new { configId = price["id"], configRefId = 4, value = "12.5" } });
             site.Json(HttpMethod.Put, "config/DefaultValue?language=en", admin, new[] { new { configId = price["id"], configRefId = 4, value = "cheap" } }, HttpStatusCode.BadRequest);
             site.Json(HttpMethod.Post, $"config/1/itemDependency/{root["id"]}/2?language=en", admin);
+            var relation = (int)site.Json(HttpMethod.Post, $"config/create/{root["id"]}/6/updateOrder/0?language=en", admin);
+            site.Json(HttpMethod.Put, $"config/{relation}/swapRelationDirection/1/Relation?language=en", admin);
 
             var read = tree();
             Assert.Equal((int)price["id"], (int)read.Single(n => (int)n["id"] == added)["parentId"]);
+            Assert.Equal("BackRelation", (string)read.Single(n => (int)n["id"] == relation)["nodeType"]);
             Assert.Equal(new[] { "IsSelectableInDerivedFeature", "12.5" }, new[] { (string)node("Price")["configChoice"], (string)node("Price")["defaultValue"] });
             Assert.True((bool)site.Json(HttpMethod.Post, "config/isItemsInConfig", admin, new[] { 9, 2 }));
             Assert.False((bool)site.Json(HttpMethod.Post, "config/isItemsInConfig", admin, new[] { 1 }));
@@ -60,6 +63,7 @@ namespace Renraro.ClientAPI.Tests
         public void Missing_ids_are_refused_with_400_and_a_non_admin_may_not_change_the_tree()
         {
             site.Json(HttpMethod.Post, "config/create/1/0/updateOrder/0?language=en", admin, expected: HttpStatusCode.BadRequest);
+            site.Json(HttpMethod.Post, "config/create/1/999/updateOrder/0?language=en", admin, expected: HttpStatusCode.NotFound);
             site.Json(HttpMethod.Post, "config/isItemsInConfig", admin, new int[0], HttpStatusCode.BadRequest);
             site.Json(HttpMethod.Put, "config/0/swapRelationDirection/1/Relation?language=en", admin, expected: HttpStatusCode.BadRequest);
             Assert.Equal(HttpStatusCode.Unauthorized, site.Send(HttpMethod.Post, "config/create/1/3/updateOrder/0?language=en", site.Token("name=editor")).StatusCode);

@@ -39,6 +39,7 @@ namespace Renraro.ClientAPI.Tests
             site.Json(HttpMethod.Post, "usergroups", Admin, new { groupId = "buyers" }, HttpStatusCode.BadRequest);
 
             site.Json(new HttpMethod("PATCH"), "usergroups", Admin, new { groupId = "buyers", name = "Old buyers", isActive = false, users = new[] { new { userId = "editor" } } });
+            site.Json(new HttpMethod("PATCH"), "usergroups", Admin, new { groupId = "buyers", name = "Refused", users = new[] { new { userId = "admin" }, new { userId = "nobody" } } }, HttpStatusCode.BadRequest);
             var read = site.Json(HttpMethod.Get, "usergroups/buyers", Admin);
             Assert.Equal("Old buyers", (string)read["name"]);
             Assert.Equal("editor", (string)read["users"].Single()["userId"]);
@@ -66,6 +67,7 @@ namespace Renraro.ClientAPI.Tests
         public void An_invalid_body_is_answered_with_400()
         {
             site.Json(HttpMethod.Post, "usergroups", Admin, "{\"groupId\":", HttpStatusCode.BadRequest);
+            Assert.Equal(HttpStatusCode.UnsupportedMediaType, site.Upload("usergroups", Admin, new byte[0], "groups.txt").StatusCode);
         }
     }
 }

@@ -41,14 +41,16 @@ namespace Pims.Dal
                 }, featureId, language);
 
         /// <summary>
-        /// Adds a node for a feature under a node, at the given order; the nodes from that order on move one down
+        /// Adds a node for a feature under a node, at the given order; the nodes from that order on move one down.
+        /// Another base feature makes a relation node
         /// </summary>
         public int CreateConfiguration(int parentID, int refID, int oldAfterNodeOrder)
         {
             var parent = get(parentID);
+            var baseFeatureId = Query("select BaseFeatureID from Features where ID = @p0", r => r["BaseFeatureID"], refID).FirstOrDefault() ?? throw new NotFoundException($"The feature {refID} does not exist.");
             Execute("update Configs set OrderNr = OrderNr + 1 where ParentID = @p0 and OrderNr >= @p1", parentID, oldAfterNodeOrder);
-            return changed(Insert("insert into Configs (FeatureID, ParentID, RefID, OrderNr, NodeType) values (@p0, @p1, @p2, @p3, 'Default')",
-                parent.FeatureID, parentID, refID, oldAfterNodeOrder));
+            return changed(Insert("insert into Configs (FeatureID, ParentID, RefID, OrderNr, NodeType) values (@p0, @p1, @p2, @p3, @p4)",
+                parent.FeatureID, parentID, refID, oldAfterNodeOrder, baseFeatureId is DBNull && refID != parent.FeatureID ? "Relation" : "Default"));
         }
 
         /// <summary>
@@ -112,7 +114,7 @@ namespace Pims.Dal
             {
                 throw new NotFoundException($"The item {refID} does not exist.");
             }
-            return changed(Insert("insert into Configs (FeatureID, ParentID, RefID, OrderNr, NodeType) values (@p0, @p1, @p2, (select count(*) from Configs where ParentID = @p1), 'ItemDependency')",
+            return changed(Insert("insert into Configs (FeatureID, ParentID, RefID, OrderNr, NodeType) values (@p0, @p1, @p2, (select ifnull(max(OrderNr) + 1, 0) from Configs where ParentID = @p1), 'ItemDependency')",
                 parent.FeatureID, parent.ID, refID));
         }
 

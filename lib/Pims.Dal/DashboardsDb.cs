@@ -94,14 +94,15 @@ namespace Pims.Dal
         public void Update(DashboardWidget widget, ISesInfo sesInfo)
         {
             GetWidget(widget.Id, sesInfo);
-            Execute("update DashboardWidgets set WidgetType = @p1, Settings = @p2, ModifiedBy = @p3, Modified = @p4, RefreshMode = @p5, Title = @p6 where Id = @p0",
+            Execute("update DashboardWidgets set WidgetType = @p1, Settings = @p2, ModifiedBy = @p3, Modified = @p4, RefreshMode = @p5, Title = @p6, Result = null where Id = @p0",
                 widget.Id, widget.WidgetType.ToString(), JsonConvert.SerializeObject(widget.Settings), widget.ModifiedBy, widget.Modified, widget.RefreshMode.ToString(), widget.Title);
         }
 
         public void SaveResult(DashboardWidget widget) =>
             Execute("update DashboardWidgets set Result = @p1, ResultUpdated = @p2 where Id = @p0", widget.Id, JsonConvert.SerializeObject(widget.ResultCache), widget.ResultUpdated);
 
-        public void Delete(int id) => Execute("delete from DashboardWidgets where Id = @p0", id);
+        public void Delete(int id) => Execute("delete from DashboardWidgets where Id = @p0;" +
+            " update Dashboards set WidgetIds = (select json_group_array(value) from json_each(WidgetIds) where value <> @p0)", id);
 
         private static DashboardWidget read(IDataRecord r) => new DashboardWidget(Convert.ToInt32(r["Id"]),
             (DashboardType)Enum.Parse(typeof(DashboardType), (string)r["Type"]), (DashboardWidgetType)Enum.Parse(typeof(DashboardWidgetType), (string)r["WidgetType"]),

@@ -39,8 +39,8 @@ namespace Pims.Dal
             {
                 throw new ArgumentException($"The user group '{group.GroupId}' already exists.");
             }
-            Execute("insert into Groups (GroupId, Name, Description, IsActive) values (@p0, @p1, @p2, @p3)", group.GroupId, group.Name, group.Description, group.IsActive);
             setUsers(group);
+            Execute("insert into Groups (GroupId, Name, Description, IsActive) values (@p0, @p1, @p2, @p3)", group.GroupId, group.Name, group.Description, group.IsActive);
             Audit(performedByUserId, source, location, $"Inserted user group '{group.GroupId}'");
             return GetGroup(group.GroupId);
         }
@@ -49,8 +49,8 @@ namespace Pims.Dal
         {
             group.ThrowIfNull(nameof(group));
             GetGroup(group.GroupId);
-            Execute("update Groups set Name = @p1, Description = @p2, IsActive = @p3 where GroupId = @p0", group.GroupId, group.Name, group.Description, group.IsActive);
             setUsers(group);
+            Execute("update Groups set Name = @p1, Description = @p2, IsActive = @p3 where GroupId = @p0", group.GroupId, group.Name, group.Description, group.IsActive);
             Audit(performedByUserId, source, location, $"Updated user group '{group.GroupId}'");
             return GetGroup(group.GroupId);
         }
@@ -62,16 +62,19 @@ namespace Pims.Dal
             Audit(performedByUserId, source, location, $"Deleted user group '{groupId}'");
         }
 
+        /// <summary>
+        /// Replaces the group's users, after checking that each of them exists
+        /// </summary>
         private void setUsers(UserGroupDetail group)
         {
-            Execute("delete from GroupUsers where GroupId = @p0", group.GroupId);
-            foreach (var user in group.Users ?? new List<User>())
+            var users = group.Users ?? new List<User>();
+            var missing = users.FirstOrDefault(user => Scalar("select 1 from Users where UserId = @p0", user.UserId) == null);
+            if (missing != null)
             {
-                if (Execute("insert into GroupUsers (GroupId, UserId) select @p0, UserId from Users where UserId = @p1", group.GroupId, user.UserId) == 0)
-                {
-                    throw new ArgumentException($"The user '{user.UserId}' does not exist.");
-                }
+                throw new ArgumentException($"The user '{missing.UserId}' does not exist.");
             }
+            Execute("delete from GroupUsers where GroupId = @p0", group.GroupId);
+            users.ForEach(user => Execute("insert into GroupUsers (GroupId, UserId) values (@p0, @p1)", group.GroupId, user.UserId));
         }
 
         private static T read<T>(IDataRecord r, T group) where T : UserGroup

@@ -6,11 +6,11 @@ using System.Collections.Generic;
 namespace Pims.Dal
 {
     /// <summary>
-    /// The settings of the jobs status (stored as the settings JobGlobalSettings, else their defaults), read over one kept connection
+    /// The settings of the jobs status (stored as the settings JobGlobalSettings, else their defaults)
     /// </summary>
     public class JobGlobalSettings : Db
     {
-        public JobGlobalSettings(IRenraroConnectionStringSettings connectionStringSettings) : base(connectionStringSettings, keepConnection: true)
+        public JobGlobalSettings(IRenraroConnectionStringSettings connectionStringSettings) : base(connectionStringSettings)
         {
             var stored = Scalar("select Value from Settings where Name = @p0", nameof(JobGlobalSettings)) as string;
             StatusJobCount = stored == null ? 10 : (int)Newtonsoft.Json.Linq.JObject.Parse(stored)["StatusJobCount"];

@@ -1,7 +1,6 @@
 using Renraro.Api;
 using Renraro.Data;
 using Renraro.Model;
-using System;
 using System.Linq;
 
 namespace Pims.Dal
@@ -16,19 +15,15 @@ namespace Pims.Dal
         }
 
         /// <summary>
-        /// The settings; when there are none yet, they are made with no portal address, for the items of the Product base feature
+        /// The settings; when there are none yet, they are made with no portal address
         /// </summary>
         public ISupplierPortalGeneralSettings GetOrCreate(CFeatures features)
         {
-            var settings = Query("select * from SupplierPortalSettings", r => new SupplierPortalGeneralSettings
-            {
-                PortalUrl = r["PortalUrl"] as string,
-                ItemsBaseFeatureId = Convert.ToInt32(r["ItemsBaseFeatureId"]),
-            }).FirstOrDefault();
+            var settings = Query("select * from SupplierPortalSettings", r => new SupplierPortalGeneralSettings { PortalUrl = r["PortalUrl"] as string }).FirstOrDefault();
             if (settings == null)
             {
-                settings = new SupplierPortalGeneralSettings { ItemsBaseFeatureId = features.GetCFeatureByNameOrId("Product").ID };
-                Execute("insert into SupplierPortalSettings (ItemsBaseFeatureId) values (@p0)", settings.ItemsBaseFeatureId);
+                settings = new SupplierPortalGeneralSettings();
+                Execute("insert into SupplierPortalSettings default values");
             }
             return settings;
         }
@@ -36,8 +31,6 @@ namespace Pims.Dal
         private class SupplierPortalGeneralSettings : ISupplierPortalGeneralSettings
         {
             public string PortalUrl { get; set; }
-
-            public int ItemsBaseFeatureId { get; set; }
 
             public string TryGetPortalUrl() => string.IsNullOrWhiteSpace(PortalUrl) ? null : PortalUrl;
         }

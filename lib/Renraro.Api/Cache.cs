@@ -157,10 +157,6 @@ namespace Renraro.Api
     {
         private readonly Db db;
 
-        private CFeatures features;
-
-        private CConfigs configs;
-
         internal COrganizations(Db db)
         {
             this.db = db;

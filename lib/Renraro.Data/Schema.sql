@@ -22,7 +22,7 @@ create table Remotes (ID integer primary key, Name text not null, ConnectionID i
 create table Organizations (ID integer primary key, Name text not null, Abbreviation text, IsActive integer not null default 1);
 create table OrganizationUsers (Id integer primary key, OrganizationId integer not null, UserId text not null unique, OrgUserId text not null, Name text, Email text, Roles text,
     Status text not null default 'PendingActivation', ActivationGuid text, ActivationGuidExpiry datetime, PasswordHash text);
-create table SupplierPortalSettings (PortalUrl text, ItemsBaseFeatureId integer not null);
+create table SupplierPortalSettings (PortalUrl text);
 
 -- Jobs for the application server (it is not part of this site) and the operations asked of them
 create table Jobs (ID integer primary key, Name text not null, Parameters text, CreatedBy text, Created datetime not null);
@@ -54,7 +54,7 @@ create table Binaries (ID text not null, State text not null, DataType text not 
 
 -- Dashboards (users and widget layout as JSON lists) and their widgets (settings and stored result as JSON)
 create table Dashboards (Id integer primary key, Type text not null, Name text, UserIds text not null, WidgetIds text not null, ModifiedBy text);
-create table DashboardWidgets (Id integer primary key, Type text not null, WidgetType text not null, Settings text not null, CreatedBy text, Created datetime not null,
+create table DashboardWidgets (Id integer primary key autoincrement, Type text not null, WidgetType text not null, Settings text not null, CreatedBy text, Created datetime not null,
     ModifiedBy text, Modified datetime not null, ResultUpdated datetime not null, Result text, RefreshMode text not null, Title text);
 
 -- Import mapping sets: mappings and settings as JSON

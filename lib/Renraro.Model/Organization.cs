@@ -112,11 +112,6 @@ namespace Renraro.Model
     /// </summary>
     public interface ISupplierPortalGeneralSettings
     {
-        string PortalUrl { get; }
-
-        /// <summary>The base feature whose items the suppliers maintain</summary>
-        int ItemsBaseFeatureId { get; }
-
         /// <summary>The portal's address, or null when none is set</summary>
         string TryGetPortalUrl();
     }

@@ -11,13 +11,18 @@ namespace Renraro.Web.Handlers
 {
     /// <summary>
     /// Turns the exceptions of the actions into problem details answers: not found 404, invalid arguments 400,
-    /// missing roles and licence refusals 403, sign-in 401, others 500
+    /// missing roles and licence refusals 403, sign-in 401, others 500; an HttpResponseException keeps the answer it carries
     /// </summary>
     public class ExceptionFilter : ExceptionFilterAttribute
     {
         public override void OnException(HttpActionExecutedContext context)
         {
             var exception = context.Exception;
+            if (exception is HttpResponseException responseException)
+            {
+                context.Response = responseException.Response;
+                return;
+            }
             var status = exception is NotFoundException ? HttpStatusCode.NotFound
                 : exception is ArgumentException ? HttpStatusCode.BadRequest
                 : exception is UserRoleException || exception is PimsLicenseException ? HttpStatusCode.Forbidden
