@@ -47,10 +47,10 @@ namespace Pims.Dal
         public int CreateConfiguration(int parentID, int refID, int oldAfterNodeOrder)
         {
             var parent = get(parentID);
-            var baseFeatureId = Query("select BaseFeatureID from Features where ID = @p0", r => r["BaseFeatureID"], refID).FirstOrDefault() ?? throw new NotFoundException($"The feature {refID} does not exist.");
+            var feature = Cache.GetInstance(Settings).Features.GetByID(refID);
             Execute("update Configs set OrderNr = OrderNr + 1 where ParentID = @p0 and OrderNr >= @p1", parentID, oldAfterNodeOrder);
             return changed(Insert("insert into Configs (FeatureID, ParentID, RefID, OrderNr, NodeType) values (@p0, @p1, @p2, @p3, @p4)",
-                parent.FeatureID, parentID, refID, oldAfterNodeOrder, baseFeatureId is DBNull && refID != parent.FeatureID ? "Relation" : "Default"));
+                parent.FeatureID, parentID, refID, oldAfterNodeOrder, feature.BaseFeatureID == null && refID != parent.FeatureID ? "Relation" : "Default"));
         }
 
         /// <summary>
