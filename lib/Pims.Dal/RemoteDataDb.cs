@@ -29,11 +29,13 @@ namespace Pims.Dal
             {
                 connection.ConnectionString = remote.ConnectionString;
                 connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText = $"select * from ({remote.Source})";
-                using (var reader = command.ExecuteReader(CommandBehavior.SchemaOnly))
+                using (var command = connection.CreateCommand())
                 {
-                    return reader.GetSchemaTable();
+                    command.CommandText = $"select * from ({remote.Source})";
+                    using (var reader = command.ExecuteReader(CommandBehavior.SchemaOnly))
+                    {
+                        return reader.GetSchemaTable();
+                    }
                 }
             }
         }

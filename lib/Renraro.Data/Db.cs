@@ -31,7 +31,8 @@ namespace Renraro.Data
         public List<T> Query<T>(string sql, Func<IDataRecord, T> read, params object[] args) => run(connection =>
         {
             var result = new List<T>();
-            using (var reader = command(connection, sql, args).ExecuteReader())
+            using (var dbCommand = command(connection, sql, args))
+            using (var reader = dbCommand.ExecuteReader())
             {
                 while (reader.Read())
                 {
@@ -41,12 +42,21 @@ namespace Renraro.Data
             return result;
         });
 
-        public int Execute(string sql, params object[] args) => run(connection => command(connection, sql, args).ExecuteNonQuery());
+        public int Execute(string sql, params object[] args) => run(connection =>
+        {
+            using (var dbCommand = command(connection, sql, args))
+            {
+                return dbCommand.ExecuteNonQuery();
+            }
+        });
 
         public object Scalar(string sql, params object[] args) => run(connection =>
         {
-            var value = command(connection, sql, args).ExecuteScalar();
-            return value is DBNull ? null : value;
+            using (var dbCommand = command(connection, sql, args))
+            {
+                var value = dbCommand.ExecuteScalar();
+                return value is DBNull ? null : value;
+            }
         });
 
         /// <summary>
@@ -88,8 +98,9 @@ namespace Renraro.Data
                 if (isNew)
                 {
                     using (var schema = new StreamReader(typeof(Db).Assembly.GetManifestResourceStream("Schema.sql")))
+                    using (var schemaCommand = command(connection, schema.ReadToEnd()))
                     {
-                        command(connection, schema.ReadToEnd()).ExecuteNonQuery();
+                        schemaCommand.ExecuteNonQuery();
                     }
                 }
             }
