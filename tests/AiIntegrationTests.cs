@@ -47,8 +47,9 @@ namespace Renraro.ClientAPI.Tests
         }
 
         [Fact]
-        public void Saving_the_settings_needs_the_role()
+        public void Saving_the_settings_or_changing_templates_needs_the_role()
         {
+            site.Json(HttpMethod.Delete, "ai-integration/value-generation/templates/1", site.Token("name=admin&role=Admin"), expected: HttpStatusCode.Forbidden);
             var refusal = site.Json(new HttpMethod("PATCH"), "ai-integration/settings", site.Token("name=admin&role=Admin"), new { model = "other" }, HttpStatusCode.Forbidden);
             Assert.Equal("This requires the role Manage AI integration.", (string)refusal["detail"]);
         }

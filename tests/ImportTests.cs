@@ -12,11 +12,13 @@ namespace Renraro.ClientAPI.Tests
     {
         private readonly Site site;
         private readonly string importer;
+        private readonly string otherImporter;
 
         public ImportTests(Site site)
         {
             this.site = site;
             importer = site.Token("name=editor&role=ImportData");
+            otherImporter = site.Token("name=other&role=ImportData");
         }
 
         private JToken upload(string file) => JToken.Parse(site.Upload("import/uploadsourcefile?language=en", importer,
@@ -44,6 +46,9 @@ namespace Renraro.ClientAPI.Tests
             var bad = site.Json(HttpMethod.Post, "import/validatemappedfile?language=en", importer, new { sourceFile = upload("bad-price.xlsx"), settings = defaults["settings"] });
             Assert.Contains("'cheap' is no valid Number value for Price", (string)bad["message"]);
 
+            Assert.NotEqual(HttpStatusCode.OK, site.Send(HttpMethod.Post, "import/getimportpreview?language=en", importer,
+                new { sourceFile = new { fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../data/products.xlsx") }, headerRow = 3 }).StatusCode);
+            site.Json(HttpMethod.Post, $"import/deletefile?language=en&fileId={file["fileId"]}", otherImporter, expected: HttpStatusCode.Forbidden);
             site.Json(HttpMethod.Post, $"import/deletefile?language=en&fileId={file["fileId"]}", importer);
             site.Json(HttpMethod.Post, "import/getimportpreview?language=en", importer, new { sourceFile = file, headerRow = 3 }, HttpStatusCode.BadRequest);
         }
@@ -61,6 +66,8 @@ namespace Renraro.ClientAPI.Tests
             Assert.Equal("Weight", (string)applied["warnings"].Single()["excelHeader"]);
             Assert.Equal("SkipValue", (string)applied["settings"]["featureValidation"]);
 
+            site.Json(HttpMethod.Put, "import/importmappingsets?language=en", otherImporter, new { id = set["id"], baseFeature = "Product", userName = "other", mappings = new object[0], settings = new { } }, HttpStatusCode.Forbidden);
+            site.Json(HttpMethod.Delete, $"import/importmappingsets/Product/{set["id"]}?language=en", otherImporter, expected: HttpStatusCode.Forbidden);
             site.Json(HttpMethod.Delete, $"import/importmappingsets/Product/{set["id"]}?language=en", importer);
             site.Json(HttpMethod.Get, $"import/importmappingsets/Product/{set["id"]}?language=en", importer, expected: HttpStatusCode.NotFound);
         }

@@ -30,6 +30,7 @@ namespace Renraro.ClientAPI.Tests
             Assert.Single(site.Json(HttpMethod.Get, "notifications/mentions/editor?language=en&status=Read&fromdate=2020-01-01T00:00:00Z", editor));
             Assert.Empty(site.Json(HttpMethod.Get, "notifications/mentions/editor?language=en&todate=2020-01-01T00:00:00Z", editor));
 
+            site.Json(HttpMethod.Put, $"notifications/comments/{comment["id"]}?language=en", editor, new { id = comment["id"], text = "Mine" }, HttpStatusCode.Forbidden);
             site.Json(HttpMethod.Put, $"notifications/comments/{comment["id"]}?language=en", admin, new { id = comment["id"], text = "Now @admin", mentionedUserIds = new[] { "admin" } });
             Assert.Empty(site.Json(HttpMethod.Get, "notifications/mentions/editor?language=en", editor));
             Assert.Equal("Now @admin", (string)site.Json(HttpMethod.Get, "notifications/mentions/admin?language=en", admin).Single()["text"]);

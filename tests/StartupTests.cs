@@ -20,6 +20,7 @@ namespace Renraro.ClientAPI.Tests
         {
             var admin = site.Token("name=admin&role=Admin&CanManageOrganizationsAndOrganizationUsers=Write");
             Assert.Equal(HttpStatusCode.Forbidden, site.Send(HttpMethod.Get, "signalR/connect?hub=status").StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, site.Send(HttpMethod.Get, $"signalR/connect?hub=status&access_token={admin.Substring(0, admin.LastIndexOf('.') + 1)}").StatusCode);
             var connection = (string)site.Json(HttpMethod.Get, $"signalR/connect?hub=status&access_token={admin}", null)["connectionId"];
 
             site.Sql("insert into Organizations (ID, Name, Abbreviation) values (1, 'Acme', 'ACME')");

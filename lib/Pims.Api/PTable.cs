@@ -15,12 +15,9 @@ namespace Pims.Api
         public Feature(ICFeature cFeature)
         {
             ID = cFeature.ID;
-            Name = cFeature.Name;
         }
 
         public int ID { get; }
-
-        public string Name { get; }
     }
 
     /// <summary>

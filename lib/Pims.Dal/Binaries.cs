@@ -26,8 +26,8 @@ namespace Pims.Dal
             {
                 return new ProcessingStatus { CurrentState = ProgressUpdateState.Error, Error = $"The file '{info.FileName}' is empty." };
             }
-            Execute("insert or replace into Binaries (ID, State, DataType, FileName, FileExtension, Modified, Data) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
-                id.ToString(), state.ToString(), binaryDataType.ToString(), info.FileName, info.FileExtension, info.ModifiedDate, bytes.ToArray());
+            Execute("insert or replace into Binaries (ID, State, DataType, FileName, FileExtension, Modified, Data, UserName) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)",
+                id.ToString(), state.ToString(), binaryDataType.ToString(), info.FileName, info.FileExtension, info.ModifiedDate, bytes.ToArray(), info.UserName);
             return new ProcessingStatus { CurrentState = ProgressUpdateState.Finished };
         }
 
@@ -48,6 +48,11 @@ namespace Pims.Dal
         public Task<bool> CopyBinaryToAsync(Guid sourceId, Guid targetId, object progress) =>
             Task.FromResult(Execute("insert into Binaries (ID, State, DataType, FileName, FileExtension, Modified, Data) select @p1, State, DataType, FileName, FileExtension, Modified, Data from Binaries where ID = @p0",
                 sourceId.ToString(), targetId.ToString()) > 0);
+
+        /// <summary>
+        /// Who uploaded the binary; null when nobody is known
+        /// </summary>
+        public string GetUserName(Guid id) => Scalar("select UserName from Binaries where ID = @p0", id.ToString()) as string;
 
         public static void DeleteBinaryData(Guid binaryId, IRenraroConnectionStringSettings connectionStringSettings) =>
             new Db(connectionStringSettings).Execute("delete from Binaries where ID = @p0", binaryId.ToString());

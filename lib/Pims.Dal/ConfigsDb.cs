@@ -48,7 +48,7 @@ namespace Pims.Dal
         {
             var parent = get(parentID);
             var feature = Cache.GetInstance(Settings).Features.GetByID(refID);
-            Execute("update Configs set OrderNr = OrderNr + 1 where ParentID = @p0 and OrderNr >= @p1", parentID, oldAfterNodeOrder);
+            shift(parentID, oldAfterNodeOrder);
             return changed(Insert("insert into Configs (FeatureID, ParentID, RefID, OrderNr, NodeType) values (@p0, @p1, @p2, @p3, @p4)",
                 parent.FeatureID, parentID, refID, oldAfterNodeOrder, feature.BaseFeatureID == null && refID != parent.FeatureID ? "Relation" : "Default"));
         }
@@ -58,10 +58,9 @@ namespace Pims.Dal
         /// </summary>
         public List<bool> Delete(List<int> configIds) => changed(configIds.Select(id =>
         {
-            Execute("with recursive tree(ID) as (select @p0 union select Configs.ID from Configs join tree on Configs.ParentID = tree.ID)" +
-                " delete from ConfigSpecs where ConfigID in tree", id);
-            return Execute("with recursive tree(ID) as (select @p0 union select Configs.ID from Configs join tree on Configs.ParentID = tree.ID)" +
-                " delete from Configs where ID in tree", id) > 0;
+            const string tree = "with recursive tree(ID) as (select @p0 union select Configs.ID from Configs join tree on Configs.ParentID = tree.ID)";
+            Execute(tree + " delete from ConfigSpecs where ConfigID in tree", id);
+            return Execute(tree + " delete from Configs where ID in tree", id) > 0;
         }).ToList());
 
         public ConfigChoice UpdateConfigChoice(ISesInfo sesInfo, TypeConfigToUpdate typeConfigToUpdate)
@@ -84,7 +83,7 @@ namespace Pims.Dal
             {
                 throw new ArgumentException("A config can only move within the configuration of its feature.");
             }
-            Execute("update Configs set OrderNr = OrderNr + 1 where ParentID = @p0 and OrderNr >= @p1", parentId, oldAfterNodeOrder);
+            shift(parentId, oldAfterNodeOrder);
             Execute("update Configs set ParentID = @p1, OrderNr = @p2 where ID = @p0", id, parentId, oldAfterNodeOrder);
             changed(true);
         }
@@ -117,6 +116,8 @@ namespace Pims.Dal
             return changed(Insert("insert into Configs (FeatureID, ParentID, RefID, OrderNr, NodeType) values (@p0, @p1, @p2, (select ifnull(max(OrderNr) + 1, 0) from Configs where ParentID = @p1), 'ItemDependency')",
                 parent.FeatureID, parent.ID, refID));
         }
+
+        private void shift(int parentId, int order) => Execute("update Configs set OrderNr = OrderNr + 1 where ParentID = @p0 and OrderNr >= @p1", parentId, order);
 
         private CConfig get(int id) =>
             Query("select * from Configs where ID = @p0", CConfigs.Read, id).FirstOrDefault() ?? throw new NotFoundException($"The config {id} does not exist.");

@@ -77,14 +77,15 @@ namespace Pims.Dal
         /// <summary>
         /// The widget with its settings, without its stored result
         /// </summary>
-        public DashboardWidget GetWidget(int id, ISesInfo sesInfo) =>
-            Query($"select {columns}, null as Result from DashboardWidgets where Id = @p0", read, id).FirstOrDefault() ?? throw new NotFoundException($"The widget {id} does not exist.");
+        public DashboardWidget GetWidget(int id, ISesInfo sesInfo) => get(id, "null as Result");
 
         /// <summary>
         /// The widget with its settings and its stored result
         /// </summary>
-        public DashboardWidget GetWidgetWithResult(int id) =>
-            Query("select * from DashboardWidgets where Id = @p0", read, id).FirstOrDefault() ?? throw new NotFoundException($"The widget {id} does not exist.");
+        public DashboardWidget GetWidgetWithResult(int id) => get(id, "Result");
+
+        private DashboardWidget get(int id, string result) =>
+            Query($"select {columns}, {result} from DashboardWidgets where Id = @p0", read, id).FirstOrDefault() ?? throw new NotFoundException($"The widget {id} does not exist.");
 
         public int Insert(DashboardWidget widget, ISesInfo sesInfo) =>
             Insert("insert into DashboardWidgets (Type, WidgetType, Settings, CreatedBy, Created, ModifiedBy, Modified, ResultUpdated, RefreshMode, Title) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)",

@@ -25,7 +25,7 @@ namespace Pims.Dal
         /// <summary>
         /// The organization, or null when there is no such organization
         /// </summary>
-        public IOrganization GetOrganizationById(int id) => Query("select * from Organizations where ID = @p0", Read, id).FirstOrDefault();
+        public IOrganization GetOrganizationById(int id) => new COrganizations(this).Get(id);
 
         /// <summary>
         /// Checks an organization before it is saved: a valid licence, a name, and an abbreviation that no other organization has

@@ -39,7 +39,7 @@ namespace Pims.Dal
             {
                 throw new ArgumentException($"The language '{language.Language}' is used by users and cannot be deactivated.");
             }
-            Execute("update Languages set Name = @p1, CultureInfoName = @p2, IsActive = @p3 where Language = @p0",
+            Execute("update Languages set Name = @p1, CultureInfoName = @p2, IsActive = @p3 where Language = @p0 collate nocase",
                 language.Language, language.Name, language.CultureInfoName, language.IsActive);
             return get(language.Language);
         }

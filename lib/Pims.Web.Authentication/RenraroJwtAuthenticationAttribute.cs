@@ -3,6 +3,7 @@ using System;
 using System.Configuration;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net.Http.Headers;
+using System.Security.Claims;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -33,23 +34,30 @@ namespace Pims.Web.Authentication
             var authorization = context.Request.Headers.Authorization;
             try
             {
-                var parameters = new TokenValidationParameters
-                {
-                    IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["RenraroJwtSigningKey"])),
-                    ValidAlgorithms = new[] { SecurityAlgorithms.HmacSha256 },
-                    ValidateIssuer = false,
-                    ValidateAudience = false,
-                    NameClaimType = "name",
-                    RoleClaimType = "role",
-                };
-                context.Principal = new JwtSecurityTokenHandler { MapInboundClaims = false }
-                    .ValidateToken(authorization?.Scheme == "Bearer" ? authorization.Parameter : null, parameters, out _);
+                context.Principal = ValidateToken(authorization?.Scheme == "Bearer" ? authorization.Parameter : null);
             }
             catch (Exception e) when (e is ArgumentException || e is SecurityTokenException)
             {
                 context.ErrorResult = new UnauthorizedResult(new[] { new AuthenticationHeaderValue("Bearer") }, context.Request);
             }
             return Task.FromResult(0);
+        }
+
+        /// <summary>
+        /// The principal of a token signed with the key and not expired; throws an ArgumentException or SecurityTokenException for any other
+        /// </summary>
+        public static ClaimsPrincipal ValidateToken(string token)
+        {
+            var parameters = new TokenValidationParameters
+            {
+                IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["RenraroJwtSigningKey"])),
+                ValidAlgorithms = new[] { SecurityAlgorithms.HmacSha256 },
+                ValidateIssuer = false,
+                ValidateAudience = false,
+                NameClaimType = "name",
+                RoleClaimType = "role",
+            };
+            return new JwtSecurityTokenHandler { MapInboundClaims = false }.ValidateToken(token, parameters, out _);
         }
 
         public Task ChallengeAsync(HttpAuthenticationChallengeContext context, CancellationToken cancellationToken) => Task.FromResult(0);

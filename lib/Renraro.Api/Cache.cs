@@ -73,13 +73,13 @@ namespace Renraro.Api
         /// </summary>
         public void MakeSureIsUpToDate(UpdateFlags flags)
         {
-            if ((flags & (UpdateFlags.Configs | UpdateFlags.Assembly)) != 0)
-            {
-                configs = null;
-            }
             if (flags.HasFlag(UpdateFlags.Assembly))
             {
                 features = null;
+            }
+            if ((flags & (UpdateFlags.Configs | UpdateFlags.Assembly)) != 0)
+            {
+                configs = null;
             }
         }
 

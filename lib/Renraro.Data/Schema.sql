@@ -49,8 +49,8 @@ insert into ItemValues values (1, 1, '', 'Chair', null), (1, 2, '', 'CH-1', null
 create table Configs (ID integer primary key, FeatureID integer not null, ParentID integer, RefID integer not null, OrderNr integer not null, NodeType text not null, ConfigChoice text);
 create table ConfigSpecs (ConfigID integer not null, Language text not null, Value text, primary key (ConfigID, Language));
 
--- Binaries (files and images): their bytes per variant state
-create table Binaries (ID text not null, State text not null, DataType text not null, FileName text, FileExtension text, Modified datetime, Data blob not null, primary key (ID, State));
+-- Binaries (files and images): their bytes per variant state, and who uploaded an import file
+create table Binaries (ID text not null, State text not null, DataType text not null, FileName text, FileExtension text, Modified datetime, Data blob not null, UserName text, primary key (ID, State));
 
 -- Dashboards (users and widget layout as JSON lists) and their widgets (settings and stored result as JSON)
 create table Dashboards (Id integer primary key, Type text not null, Name text, UserIds text not null, WidgetIds text not null, ModifiedBy text);

@@ -25,7 +25,7 @@ namespace Renraro.ImporterCommon
         public static IPExcelWorksheet GetWorksheet(Stream stream)
         {
             var rows = new List<string[]>();
-            using (var reader = ExcelReaderFactory.CreateReader(stream))
+            using (var reader = ExcelReaderFactory.CreateReader(stream, new ExcelReaderConfiguration { LeaveOpen = true }))
             {
                 while (reader.Read())
                 {

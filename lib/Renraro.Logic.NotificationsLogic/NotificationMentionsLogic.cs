@@ -19,11 +19,14 @@ namespace Renraro.Logic.NotificationsLogic
         }
 
         /// <summary>
-        /// Changes the text of a comment; its mentions follow the new comment
+        /// Changes the text of the user's own comment; its mentions follow the new comment
         /// </summary>
         public static NotificationComment UpdateItemNotificationComment(ISesInfo sesInfo, NotificationComment notification)
         {
-            sesInfo.DAL.NotificationCommentsDb.Get(notification.Id);
+            if (sesInfo.DAL.NotificationCommentsDb.Get(notification.Id).UserId != sesInfo.CommonUserInfo.UserId)
+            {
+                throw new UserRoleException("User is not authorized for this operation");
+            }
             sesInfo.DAL.NotificationCommentsDb.UpdateText(notification.Id, notification.Text);
             sesInfo.DAL.NotificationMentionsDb.SetMentions(notification.Id, notification.MentionedUserIds, notification.MentionedOrganizationIds);
             return sesInfo.DAL.NotificationCommentsDb.Get(notification.Id);

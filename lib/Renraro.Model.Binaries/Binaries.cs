@@ -53,5 +53,7 @@ namespace Renraro.Model.Binaries
         public string FileExtension { get; set; }
 
         public DateTime ModifiedDate { get; set; }
+
+        public string UserName { get; set; }
     }
 }

@@ -111,7 +111,7 @@ namespace Renraro.ClientAPI.Controllers
         public HttpResponseMessage DeleteConfiguration([FromBody] int[] configIds, [FromUri] string language)
         {
             this.InitializeCulture(language);
-            if (configIds.Length == 0)
+            if (configIds == null || configIds.Length == 0)
             {
                 throw new ArgumentException(TEXT(Localization.LOC.ID.GenerationRuleValidationIsMandatoryExceptionMessage, "configId"));
             }

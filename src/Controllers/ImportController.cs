@@ -149,6 +149,10 @@ namespace Renraro.ClientAPI.Controllers
         {
             ISesInfo sesInfo = CreateSesInfo();
             initCultureAndCheckRole(language, sesInfo);
+            if (sesInfo.DAL.Binaries.GetUserName(fileId) != User.Identity.Name)
+            {
+                throw new UserRoleException("User is not authorized for this operation");
+            }
 
             try
             {
@@ -312,6 +316,7 @@ namespace Renraro.ClientAPI.Controllers
         {
             ISesInfo sesInfo = initializeCultureCheckRoleAndGetSesInfo(language);
 
+            getSettings(apiImportParameters); // asserts the settings are there before they are changed
             apiImportParameters.Settings.OperatingMode = Model.ImporterStandardItems.OperatingMode.ValidateFileOnly;
             var excelSourceFile = getSourceFile(apiImportParameters?.SourceFile);
 
@@ -409,6 +414,7 @@ namespace Renraro.ClientAPI.Controllers
         {
             ISesInfo sesInfo = initializeCultureCheckRoleAndGetSesInfo(language);
 
+            throwIfNotOwnMappingSet(sesInfo, apiImportMappingSet.Id);
             // returns null if the record to update wasn't found
             ImportMappingSet updatedModel = sesInfo.DAL.ImportMappingSetsDb.UpdateMappingSet(apiImportMappingSet.ToModel());
             if(updatedModel == null)
@@ -429,6 +435,7 @@ namespace Renraro.ClientAPI.Controllers
         {
             ISesInfo sesInfo = initializeCultureCheckRoleAndGetSesInfo(language);
 
+            throwIfNotOwnMappingSet(sesInfo, id);
             int rowsDeleted = sesInfo.DAL.ImportMappingSetsDb.DeleteMappingSet(id);
             if (rowsDeleted == 0)
             {
@@ -509,10 +516,18 @@ namespace Renraro.ClientAPI.Controllers
             else
             {
                 // read the str directly from file
-                tmpFileStream = File.Open(sourceFile.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                tmpFileStream = File.Open(Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", Path.GetFileName(sourceFile.FileName)), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 tmpFileStream.Seek(0, SeekOrigin.Begin); // must seek 0 to make sure we are at the start, as this seems to be important for uploading to work
                 sourceFile.FileId = Guid.NewGuid();
-                uploadFileToRenraro(sourceFile.FileId, sourceFile.FileName, tmpFileStream, BinaryDataType.Supporting, sesInfo);
+                try
+                {
+                    uploadFileToRenraro(sourceFile.FileId, sourceFile.FileName, tmpFileStream, BinaryDataType.Supporting, sesInfo);
+                }
+                catch
+                {
+                    tmpFileStream.Dispose();
+                    throw;
+                }
             }
 
             tmpFileStream.Seek(0, SeekOrigin.Begin); // must seek 0 to make sure we are at the start, as this seems to be important for uploading to work
@@ -568,6 +583,14 @@ namespace Renraro.ClientAPI.Controllers
             binaryFile.FileId = id;
         }
 
+        private void throwIfNotOwnMappingSet(ISesInfo sesInfo, int? id)
+        {
+            if (sesInfo.DAL.ImportMappingSetsDb.GetMappingSet(id ?? 0) is ImportMappingSet model && model.UserName != User.Identity.Name)
+            {
+                throw new UserRoleException("User is not authorized for this operation");
+            }
+        }
+
         private static void throwIfNotExcelFile(BinaryFile binaryFile, Stream stream)
         {
             if (!PExcel.IsExcelFile(binaryFile.FileName, stream))
@@ -597,7 +620,8 @@ namespace Renraro.ClientAPI.Controllers
             BinaryInfo binaryInfo = new BinaryInfo(filePath, true)
             {
                 FileExtension = Path.GetExtension(filePath).TrimStart('.'),
-                ModifiedDate = DateTime.Now
+                ModifiedDate = DateTime.Now,
+                UserName = User.Identity.Name
             };
             IBinaryProcessingStatus status = sesInfo.DAL.Binaries.SaveBinaryData(
                 id, BinaryVariantState.Server, fileStream, binaryDataType, binaryInfo);

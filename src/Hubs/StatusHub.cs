@@ -5,6 +5,7 @@ using Renraro.ClientAPI.Hubs.Status;
 using Pims;
 using Pims.Dal;
 using Pims.Web;
+using Pims.Web.Authentication;
 using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
@@ -45,7 +46,7 @@ namespace Renraro.ClientAPI.Hubs
         private void addUserToConnections()
         {
             var token = Context.Headers["Authorization"] ?? Context.QueryString["access_token"];
-            string username = getUserIdFromToken(token.ToString());
+            string username = token == null ? null : getUserIdFromToken(token.ToString());
 
             if (username == null)
                 throw new Exception("Could not connect to Hub because userId is not known");
@@ -64,7 +65,7 @@ namespace Renraro.ClientAPI.Hubs
         {
             var renraroConnectionStringSettings = new Data.RenraroConnectionStringSettings();
 
-            var claims = new JwtSecurityTokenHandler().ReadJwtToken(token.Replace("Bearer ", "")).Claims;
+            var claims = RenraroJwtAuthenticationAttribute.ValidateToken(token.Replace("Bearer ", "")).Claims;
             var claimsIdentity = new ClaimsIdentity(claims);
 
             var orgUserId = claimsIdentity.Claims.FirstOrDefault(claim => claim.Type == "organizationUser")?.Value;

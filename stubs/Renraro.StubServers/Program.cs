@@ -52,7 +52,6 @@ namespace Renraro.StubServers
             var query = request.QueryString;
             var claims = query.AllKeys.SelectMany(key => query.GetValues(key).Select(value => new Claim(key, value)));
             var token = new JwtSecurityToken(
-                issuer: "Renraro.SignIn",
                 claims: claims,
                 expires: DateTime.UtcNow.AddHours(1),
                 signingCredentials: new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(signingKey)), SecurityAlgorithms.HmacSha256));

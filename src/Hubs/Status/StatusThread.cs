@@ -85,10 +85,12 @@ namespace Renraro.ClientAPI.Hubs.Status
         {
             // Get Status
             var ps = new Data.RenraroConnectionStringSettings();
-            var settings = new JobGlobalSettings(ps);
-            var tasks = new Tasks(ps);
+            using (var settings = new JobGlobalSettings(ps))
+            {
+                var tasks = new Tasks(ps);
 
-            return tasks.GetTasksStatus();
+                return tasks.GetTasksStatus();
+            }
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Renraro.ClientAPI.Models.StandardItemsImport
             FeatureName = mapping.FeatureName;
         }
 
-        public ImportMapping ToModel() => new ImportMapping { ExcelHeader = ExcelHeader, FeatureId = FeatureId, FeatureName = FeatureName };
+        public ImportMapping ToModel() => this;
     }
 
     /// <summary>
@@ -43,7 +43,7 @@ namespace Renraro.ClientAPI.Models.StandardItemsImport
             NewItemHandling = settings.NewItemHandling;
         }
 
-        public ImportMappingSetSettings ToModel() => new ApiImportMappingSetSettings(this);
+        public ImportMappingSetSettings ToModel() => this;
     }
 
     /// <summary>

@@ -83,11 +83,8 @@ namespace NSwag.Generation.WebApi
                         var typed = !typeof(System.Net.Http.HttpResponseMessage).IsAssignableFrom(result) && !typeof(IHttpActionResult).IsAssignableFrom(result) && result != typeof(Task);
                         operation.Responses["200"] = new OpenApiResponse { Description = "OK", Schema = typed ? schema(result) : null };
                     }
-                    var methods = method.GetCustomAttributes().OfType<IActionHttpMethodProvider>().SelectMany(a => a.HttpMethods).Select(m => m.Method.ToLowerInvariant()).ToList();
-                    foreach (var httpMethod in methods.Count > 0 ? methods : new List<string> { "post" })
-                    {
-                        operations.Add((new OpenApiOperationDescription { Path = path, Method = httpMethod, Operation = operation }, controller, method));
-                    }
+                    var httpMethod = method.GetCustomAttributes().OfType<IActionHttpMethodProvider>().SelectMany(a => a.HttpMethods).FirstOrDefault()?.Method.ToLowerInvariant() ?? "post";
+                    operations.Add((new OpenApiOperationDescription { Path = path, Method = httpMethod, Operation = operation }, controller, method));
                 }
             }
             var descriptions = operations.Select(o => o.Description).ToList();
@@ -119,15 +116,12 @@ namespace NSwag.Generation.WebApi
 
 namespace NSwag.AspNet.Owin
 {
-    public class SwaggerSettings<T> where T : OpenApiDocumentGeneratorSettings, new()
+    public class SwaggerUiSettings<T> where T : OpenApiDocumentGeneratorSettings, new()
     {
         public T GeneratorSettings { get; } = new T();
 
         public Action<OpenApiDocument> PostProcess { get; set; }
-    }
 
-    public class SwaggerUiSettings<T> : SwaggerSettings<T> where T : OpenApiDocumentGeneratorSettings, new()
-    {
         /// <summary>"alpha" lists the tags of the page by name, else in the document's order</summary>
         public string TagsSorter { get; set; }
 
