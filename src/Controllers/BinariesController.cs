@@ -67,12 +67,12 @@ namespace Renraro.ClientAPI.Controllers
             }
 
             var copiedIds = new ArrayList();
-            var pimsInfo = CreateSesInfo();
+            var sesInfo = CreateSesInfo();
 
             foreach (var id in ids)
             {
                 Guid newBinaryId = Guid.NewGuid();
-                bool success = await pimsInfo.DAL.Binaries.CopyBinaryToAsync(Guid.Parse(id), newBinaryId, null);
+                bool success = await sesInfo.DAL.Binaries.CopyBinaryToAsync(Guid.Parse(id), newBinaryId, null);
 
                 if (success)
                 {
@@ -114,7 +114,7 @@ namespace Renraro.ClientAPI.Controllers
             [FromUri] string language = null,
             CancellationToken cancellationToken = default(CancellationToken))
         {
-            ArgumentValidation.ThrowIfLargerThan(language?.Length, 7, nameof(language), "The specified language is invalid.");
+            ArgumentValidation.ThrowIfLargerThan(language?.Length, LanguageParameterMaxLength, nameof(language), "The specified language is invalid.");
             ArgumentValidation.ThrowIfLessThanOrEqual(itemId, 0, nameof(itemId));
             ArgumentValidation.ThrowIfNullOrWhitespace(baseFeatureIdOrName, nameof(baseFeatureIdOrName));
             ArgumentValidation.ThrowIfNullOrWhitespace(featureIdOrName, nameof(featureIdOrName));

@@ -97,9 +97,9 @@ namespace Renraro.ClientAPI.Controllers
             var userDb = new UsersDB(GetConnectionString());
             var orgDb = new OrganizationsDb(GetConnectionString());
 
-            var newLanguage = dal.Update(((ApiLanguage)renraroLanguage).ToModel(), GetPimsLicense(), userDb, orgDb);
+            var newLanguage = dal.Update(renraroLanguage.ToModel(), GetPimsLicense(), userDb, orgDb);
 
-            var updatedUsers = userDb.UpdateLanguageForUsers(renraroLanguage.Users.Select(user => user.ToModel()).ToList(), ((ApiLanguage)renraroLanguage).Language);
+            var updatedUsers = userDb.UpdateLanguageForUsers(renraroLanguage.Users.Select(user => user.ToModel()).ToList(), renraroLanguage.Language);
             var newLanguageWithUsers = new RenraroLanguageExtended(newLanguage.Language, newLanguage.Name, newLanguage.CultureInfoName, updatedUsers, newLanguage.IsActive);
             return new ApiLanguageExtended(newLanguageWithUsers);
         }
