@@ -219,13 +219,11 @@ namespace Renraro.ClientAPI.Controllers
                     out var settings
                 );
 
-                ApiImportDefaults returnValue = new ApiImportDefaults
+                return new ApiImportDefaults
                 {
                     KeyColumnNames = keyColumnNames.Select(kcn => kcn?.Name).ToList(),
                     Settings = new ApiImportSettings(settings)
                 };
-
-                return returnValue;
             }
         }
 
@@ -258,7 +256,6 @@ namespace Renraro.ClientAPI.Controllers
 
             using (Stream stream = getExcelStreamFromRenraro(sesInfo, excelSourceFile))
             {
-                string baseFeatureName = apiStepTwoParameters.BaseFeatureName; // e.g. "Product"
                 int? headerRow = apiStepTwoParameters.HeaderRow;
                 int? firstDataRow = apiStepTwoParameters.FirstDataRow;
                 int maxRows = 20;
@@ -270,8 +267,7 @@ namespace Renraro.ClientAPI.Controllers
                     maxRows
                 );
 
-                var returnValue = RenraroModelToApiModelHelper.GetApiModelFromRenraroModel(importDataTablePreview);
-                return returnValue;
+                return RenraroModelToApiModelHelper.GetApiModelFromRenraroModel(importDataTablePreview);
             }
         }
         #endregion
@@ -547,9 +543,8 @@ namespace Renraro.ClientAPI.Controllers
 
             try
             {
-                uploadStreamToPefion(uploadFileKind, binaryFile, httpPostedFile.InputStream);
-                var apiBinaryFile = new ApiBinaryFile(binaryFile);
-                return apiBinaryFile;
+                uploadStreamToRenraro(uploadFileKind, binaryFile, httpPostedFile.InputStream);
+                return new ApiBinaryFile(binaryFile);
             }
             catch (Exception ex)
             {
@@ -557,7 +552,7 @@ namespace Renraro.ClientAPI.Controllers
             }
         }
 
-        private void uploadStreamToPefion(UploadFileKind uploadFileKind, BinaryFile binaryFile, Stream stream)
+        private void uploadStreamToRenraro(UploadFileKind uploadFileKind, BinaryFile binaryFile, Stream stream)
         {
             switch (uploadFileKind)
             {
@@ -694,13 +689,7 @@ namespace Renraro.ClientAPI.Controllers
 
         private List<ApiFeature> getApiFeatures(ISesInfo sesInfo, IEnumerable<ICFeature> cFeatures)
         {
-            var returnValue = cFeatures.Select(feature =>
-            {
-                ApiFeature apiFeature = ApiFeature.FromCFeature(feature, sesInfo);
-                return apiFeature;
-            })
-                .ToList();
-            return returnValue;
+            return cFeatures.Select(feature => ApiFeature.FromCFeature(feature, sesInfo)).ToList();
         }
 
         #endregion
