@@ -137,7 +137,7 @@ namespace Renraro.ClientAPI.Controllers
         }
 
 
-        #region ImageAssetsExtensionBlock
+        #region Image assets
 
         [HttpPost, Route("content-stores/{contentStoreId}/logo")]
         [SwaggerResponse(HttpStatusCode.OK)]
@@ -184,11 +184,11 @@ namespace Renraro.ClientAPI.Controllers
 
             throwIfContentStoreLicenseIsInvalid();
 
-            var logoStream = new MemoryStream(Convert.FromBase64String(image.Base64image));
+            var headerStream = new MemoryStream(Convert.FromBase64String(image.Base64image));
 
             var contentStoreApiClient = await createContentStoresApiClient();
 
-            await contentStoreApiClient.SaveContentStoreHeaderImage(contentStoreId, new FileParameter(logoStream, image.FileName, image.ContentType));
+            await contentStoreApiClient.SaveContentStoreHeaderImage(contentStoreId, new FileParameter(headerStream, image.FileName, image.ContentType));
 
             return Request.CreateResponse(HttpStatusCode.OK);
         }

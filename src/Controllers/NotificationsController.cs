@@ -33,10 +33,10 @@ namespace Renraro.ClientAPI.Controllers
             InitializeCulture(language);
             ISesInfo sesInfo = CreateSesInfo();
 
-            //result.Item: Get all notifications for the item
+            // Get all notifications for the item
             IEnumerable<NotificationComment> notifications = sesInfo.DAL.NotificationCommentsDb.GetAllItemComments(itemId);
 
-            //result.ItemNotifications: Transform to display elements for UI
+            // Transform to display elements for UI
             List<ApiNotificationComment> itemNotifications = new List<ApiNotificationComment>();
             foreach (NotificationComment notification in notifications)
             {
@@ -55,7 +55,7 @@ namespace Renraro.ClientAPI.Controllers
             InitializeCulture(uiLanguage);
             ISesInfo sesInfo = CreateSesInfo();
 
-            //result.DAL: Insert notification
+            // Insert notification
             NotificationComment notification = apiNotification.ToModel(itemId, featureId, dataLanguage);
 
             NotificationComment insertedNotification = NotificationMentionsLogic.CreateItemNotificationComment(sesInfo, notification);
@@ -77,7 +77,7 @@ namespace Renraro.ClientAPI.Controllers
 
             ISesInfo sesInfo = CreateSesInfo();
 
-            //result.DAL: Update notification
+            // Update notification
             NotificationComment notification = apiNotification.ToModel();
 
             NotificationComment updateNotification = NotificationMentionsLogic.UpdateItemNotificationComment(sesInfo, notification);
@@ -94,10 +94,10 @@ namespace Renraro.ClientAPI.Controllers
             InitializeCulture(language);
             ISesInfo sesInfo = CreateSesInfo();
 
-            //result.DAL: Delete notification
+            // Delete notification
             sesInfo.DAL.NotificationCommentsDb.Delete(notificationId);
 
-            //result: Return result
+            // Return result
             return Ok();
         }
         #endregion
@@ -113,7 +113,7 @@ namespace Renraro.ClientAPI.Controllers
             InitializeCulture(language);
             ISesInfo sesInfo = CreateSesInfo();
 
-            //result.Users: Get all user users and strip to essential attributes
+            // Get all user users and strip to essential attributes
             List<User> users = sesInfo.DAL.Users.GetAllUsers();
 
             return Content<IEnumerable<ApiNotificationMentionUser>>(HttpStatusCode.OK, users.Select(user => new ApiNotificationMentionUser(user)));
@@ -128,7 +128,7 @@ namespace Renraro.ClientAPI.Controllers
             InitializeCulture(language);
             ISesInfo sesInfo = CreateSesInfo();
 
-            //result.Mentions: Get all notification mentions for the user and transform model
+            // Get all notification mentions for the user and transform model
             IEnumerable<NotificationMention> mentions = sesInfo.DAL.NotificationMentionsDb.GetAllItemMentionsForUser(userId, status, fromdate, todate);
 
             return Content<IEnumerable<ApiNotificationMention>>(HttpStatusCode.OK, mentions.Select(m => new ApiNotificationMention(m, getDisplayName(sesInfo, m))));
@@ -143,7 +143,7 @@ namespace Renraro.ClientAPI.Controllers
             InitializeCulture(language);
             ISesInfo sesInfo = CreateSesInfo();
 
-            //result.Item: set Mention as read / accepted
+            // set Mention as read / accepted
             sesInfo.DAL.NotificationMentionsDb.UpdateRead(mentionId, true);
             
             return Ok();
@@ -160,7 +160,7 @@ namespace Renraro.ClientAPI.Controllers
 
             sesInfo.DAL.NotificationMentionsDb.UpdateRead(mentionId, false);
 
-            //result: Return result
+            // Return result
             return Ok();
         }
 
