@@ -81,7 +81,7 @@ namespace Renraro.ClientAPI.Controllers
 ", System.Security.SecurityElement.Escape(sesInfo.CommonUserInfo.DataLanguage), featureId, inContextOf.HasValue ? string.Format("inContextOf='{0}'", inContextOf.Value) : null);
             RenraroApi renraroApi = new RenraroApi(sesInfo);
             var table = renraroApi.ExecuteQuery(viewsQuery);
-            CustomizedViews namedQueries = new CustomizedViews()
+            CustomizedViews views = new CustomizedViews()
             {
                 FeatureId = featureId
             };
@@ -91,20 +91,20 @@ namespace Renraro.ClientAPI.Controllers
                 // Check for permissions
                 if (row.PermitsOnRow.HasAccess(Renraro.Model.Permits.Read, PermitKindToCheck.OnlyGroup))
                 {
-                    CustomizedView namedQuery = CustomizedView.CreateFrom(NamedQuery.CreateFromPRow(row), row);
-                    namedQueries.Add(namedQuery);
+                    CustomizedView view = CustomizedView.CreateFrom(NamedQuery.CreateFromPRow(row), row);
+                    views.Add(view);
                 }
             }
             // Sorting from server depends if is organizable
             if (sesInfo.Cache.Features.GetByID(featureId).CanOrderItems)
             {
-                namedQueries.SortViewsByOrder(new PViewOrdering());
+                views.SortViewsByOrder(new PViewOrdering());
             }
             else
             {
-                namedQueries.SortViewsByValue(new PViewOrdering(), sesInfo.CommonUserInfo.DataLanguage);
+                views.SortViewsByValue(new PViewOrdering(), sesInfo.CommonUserInfo.DataLanguage);
             }
-            return namedQueries;
+            return views;
         }
 
         /// <summary>

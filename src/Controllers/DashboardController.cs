@@ -289,10 +289,10 @@ namespace Renraro.ClientAPI.Controllers
 
             var sesInfo = CreateSesInfo();
 
-            var dashboardsDb = new Pims.Dal.DashboardWidgetsDb(GetConnectionString());
-            dashboardsDb.Update(widget.ToModel(sesInfo), sesInfo);
+            var dashboardsWidgetDb = new Pims.Dal.DashboardWidgetsDb(GetConnectionString());
+            dashboardsWidgetDb.Update(widget.ToModel(sesInfo), sesInfo);
 
-            var updatedWidget = dashboardsDb.GetWidget(widget.Id.Value, sesInfo);
+            var updatedWidget = dashboardsWidgetDb.GetWidget(widget.Id.Value, sesInfo);
 
             return new ApiDashboardWidgetAdmin(updatedWidget);
         }
