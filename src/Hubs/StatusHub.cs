@@ -7,7 +7,6 @@ using Pims.Dal;
 using Pims.Web;
 using Pims.Web.Authentication;
 using System;
-using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
