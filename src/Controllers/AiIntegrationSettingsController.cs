@@ -40,12 +40,7 @@ namespace Renraro.ClientAPI.Controllers
         {
             ArgumentValidation.ThrowIfNull(settings, "settings");
 
-            var sesInfo = CreateSesInfo();
-
-            if (!sesInfo.CommonUserInfo.UserInfo.Roles.ManageAiIntegration.HasRole)
-            {
-                throw new UserRoleMissingRequiredRoleForException(Localization.LOC.ID._56_Requires_Role_ManageAiIntegration);
-            }
+            var sesInfo = CreateSesInfoAndCheckManageAiIntegrationRole();
 
             var currentSettings = sesInfo.DAL.SettingsDb.Get<AiIntegrationSettings>();
             var updatedSettings = sesInfo.DAL.SettingsDb.Save<AiIntegrationSettings>(settings.ToPatchModel(currentSettings));

@@ -108,7 +108,7 @@ namespace Renraro.ClientAPI.Controllers
         {
             ArgumentValidation.ThrowIfNull(template, "template");
 
-            var insertedTemplate = createSesInfoAndCheckManageAiIntegrationRole().DAL.AiValueGenerationTemplates.Insert(template.ToModel());
+            var insertedTemplate = CreateSesInfoAndCheckManageAiIntegrationRole().DAL.AiValueGenerationTemplates.Insert(template.ToModel());
 
             return Request.CreateResponse(HttpStatusCode.OK, new ApiAiValueGenerationTemplate(insertedTemplate));
         }
@@ -121,7 +121,7 @@ namespace Renraro.ClientAPI.Controllers
         {
             ArgumentValidation.ThrowIfNull(template, "template");
 
-            var updatedTemplate = createSesInfoAndCheckManageAiIntegrationRole().DAL.AiValueGenerationTemplates.Update(template.ToModel());
+            var updatedTemplate = CreateSesInfoAndCheckManageAiIntegrationRole().DAL.AiValueGenerationTemplates.Update(template.ToModel());
 
             return Request.CreateResponse(HttpStatusCode.OK, new ApiAiValueGenerationTemplate(updatedTemplate));
         }
@@ -132,19 +132,9 @@ namespace Renraro.ClientAPI.Controllers
         [SwaggerResponse(HttpStatusCode.OK, typeof(void))]
         public HttpResponseMessage DeleteValueGenerationTemplate(int id)
         {
-            createSesInfoAndCheckManageAiIntegrationRole().DAL.AiValueGenerationTemplates.Delete(id);
+            CreateSesInfoAndCheckManageAiIntegrationRole().DAL.AiValueGenerationTemplates.Delete(id);
 
             return Request.CreateResponse(HttpStatusCode.OK);
-        }
-
-        private Pims.ISesInfo createSesInfoAndCheckManageAiIntegrationRole()
-        {
-            var sesInfo = CreateSesInfo();
-            if (!sesInfo.CommonUserInfo.UserInfo.Roles.ManageAiIntegration.HasRole)
-            {
-                throw new UserRoleMissingRequiredRoleForException(Localization.LOC.ID._56_Requires_Role_ManageAiIntegration);
-            }
-            return sesInfo;
         }
     }
 }

@@ -210,6 +210,19 @@ namespace Renraro.ClientAPI.Controllers
         }
 
         /// <summary>
+        /// CreateSesInfo, for a user with the role Manage AI integration
+        /// </summary>
+        protected ISesInfo CreateSesInfoAndCheckManageAiIntegrationRole()
+        {
+            var sesInfo = CreateSesInfo();
+            if (!sesInfo.CommonUserInfo.UserInfo.Roles.ManageAiIntegration.HasRole)
+            {
+                throw new UserRoleMissingRequiredRoleForException(Localization.LOC.ID._56_Requires_Role_ManageAiIntegration);
+            }
+            return sesInfo;
+        }
+
+        /// <summary>
         /// Get target version of IPimsLicense instead of this.PortalServices.PimsLicense to allow mocking
         /// </summary>
         /// <returns></returns>
