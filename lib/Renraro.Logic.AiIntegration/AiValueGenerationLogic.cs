@@ -50,7 +50,8 @@ namespace Renraro.Logic.AiIntegration
         {
             var answer = await openAiService.GetChatCompletion("Map each Excel header to one of the features. Answer only with a JSON object {\"header\": \"feature\"}.\n" +
                 $"Headers: {string.Join(", ", settings.Mappings.Select(m => m.ExcelHeader))}\nFeatures: {string.Join(", ", features.Select(f => f.Name))}");
-            var mapped = answer.IndexOf('{') < 0 ? new JObject() : JObject.Parse(answer.Substring(answer.IndexOf('{'), answer.LastIndexOf('}') - answer.IndexOf('{') + 1));
+            var start = answer.IndexOf('{');
+            var mapped = start < 0 ? new JObject() : JObject.Parse(answer.Substring(start, answer.LastIndexOf('}') - start + 1));
             foreach (var mapping in settings.Mappings)
             {
                 var feature = features.FirstOrDefault(f => string.Equals(f.Name, (string)mapped[mapping.ExcelHeader], StringComparison.OrdinalIgnoreCase));
